@@ -1,0 +1,6 @@
+using System.Net.Sockets;
+using System.Net.NetworkInformation;
+using System.Windows.Forms;
+
+namespace NorteRex {
+}
