@@ -7,7 +7,7 @@ namespace NorteRex
 	public class EdidSegment : UpdateSegment
 	{
 		public EdidSegment(UpdateThread updateThread, UpdateLog log)
-			: base(UpdateThread.SegmentType.UPDATE_EDID, updateThread, "VGA EDID", log)
+			: base(SegmentType.UPDATE_EDID, updateThread, "VGA EDID", log)
 		{
 		}
 
@@ -66,7 +66,7 @@ namespace NorteRex
 				}
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("EdidSegment.UpdateNeeded(), ending.");
 			return m_needsUpdate;
 		}
@@ -94,7 +94,7 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			if(m_updateTh.SendVerifyReply("chmod 755 vga_edid.out", "chmod:",
 				true, 2, TermComm.RETRY_CT) == null)
@@ -129,7 +129,7 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			// Either "success" (written) or "verified" (already current) in the program output
 			// counts as a good result.

@@ -43,7 +43,8 @@ namespace NorteRex
 		/// segment.
 		/// </summary>
 		MAX,
-		NONE
+		NONE,
+		NUM_SEG_TYPES = MAX
 	};
 
 	public enum LormeNia : int 
@@ -140,6 +141,7 @@ namespace NorteRex
 		DX,
 		IPSDI4I,
 		ICC1TC,
+		QMOD_HDMI_RGB,
 };
 
 	public enum SerialSequence : int 
@@ -242,6 +244,8 @@ namespace NorteRex
         ICC1TC_PACK,
 
 		ATSC_MINI_PACK,
+		QIPD_FULL_PACK,
+		ATSC_4K_FULL_PACK,
 		/// <summary>
 		/// MAX equals the number of directory types; a new type added after MAX would fall outside
 		/// arrays sized by it.
@@ -316,4 +320,54 @@ namespace NorteRex
 		PB_TC_UPDATE
 	};
 
-	}
+	
+    public enum SessionType : int
+    {
+        STYPE_TERMINAL,
+        STYPE_LINUX
+    };
+
+    // Index of the status column in the QMOD list view
+    public enum DevStatusIndex : int
+    {
+        STATUS = 2
+    };
+
+    // Column of the unit lists that TkForm.SetUnitField writes
+    public static class UnitFieldId
+    {
+        public const int VERSION1 = 1;
+    }
+
+    // Page of tabControlActions
+    public enum ActionTab : int
+    {
+        QMOD_UPDATE = 0,
+        COMMAND = 1, SEND_CMD = 1,
+        QMOD_DEBUG = 2,
+        QMOD_ADVANCED = 3,
+        TUNER_FWPACK = 4, TUNER_FW_PACK = 4,
+        DXL_FW_UPDATE = 5, DXL_UPDATE = 5,
+        DRIVER = 6, ADV_SERIAL = 6,
+        MANUALS = 7,
+        SERVER = 8, SFTP = 8,
+        APP_BL_RCOMMEND = 9,
+        APP_BL_UPDATE = 10, TB_DEC_ADV_UPDATE = 10, QIPD_ADV_UPDATE = 10,
+        QIPD_CH_MAP = 11,
+        QIPD_UPDATE = 12, TB_DEC_UPDATE = 12,
+        TC_UPDATE = 13,
+        TFTP = 14,
+        MAX = 15
+    };
+
+    public static class TkMisc
+    {
+        public const string TOOLBOX_CAPTION = "CR Toolbox";
+        public const string MAIN_FOLDER = @"CR\ToolKit";
+        public const string TXT = ".txt";
+        public const string NEW_LINE = "\r\n";
+        public const string ZIP = ".zip";
+        public const string VERSION_2_3_1 = "2.3.1";
+        public const string VERSION_2_4_0 = "2.4.0";
+    }
+}

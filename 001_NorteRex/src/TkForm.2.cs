@@ -507,7 +507,7 @@ namespace NorteRex
                 }                        
                 if( tabIndex == (int)UnitTab.DXL && unit.Device == DeviceType.DXL)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked;
@@ -531,7 +531,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.QIPD && unit.Device == DeviceType.QIPD)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     // With checkBoxAll set, every row on this tab is shown as checked even if the
@@ -560,7 +560,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.ATSC_4K && unit.Device == DeviceType.TUNER && unit.Model == LormeNia.ATSC_4K)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked || checkBoxAll.Checked;
@@ -587,7 +587,7 @@ namespace NorteRex
                     && unit.Device == DeviceType.TUNER 
                     && (unit.Model == LormeNia.ATSC_SDI_4I || unit.Model == LormeNia.ATSC_SDI_4I_ASI) )
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked || checkBoxAll.Checked;
@@ -617,7 +617,7 @@ namespace NorteRex
                     && unit.Model != LormeNia.ATSC_SDI_4I && unit.Model != LormeNia.ATSC_SDI_4I_ASI
                     && unit.Model != LormeNia.ATSC_MINI )
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     // Tuner rows put the model name in the first column and the unit name in the
                     // second, unlike the other tabs.
                     ListViewItem lvItem = new ListViewItem(unit.ModelName, unit.Index);
@@ -643,7 +643,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.IP_SDI_4I && unit.Device == DeviceType.IPSDI4I)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked || checkBoxAll.Checked;
@@ -669,7 +669,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.ICC1TC && unit.Device == DeviceType.ICC1TC)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked || checkBoxAll.Checked;
@@ -695,7 +695,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.ATSC_MINI && unit.Device == DeviceType.TUNER && unit.Model == LormeNia.ATSC_MINI)
                 {
-                    int macAddr = unit.MacAddress;
+                    var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
                     lvItem.Checked = unit.Checked || checkBoxAll.Checked;

@@ -10,6 +10,22 @@ namespace NorteRex
 {
     public partial class TkForm : Form
     {
+        // Page of tabControlUnits
+        public enum UnitTab : int
+        {
+            QMOD = 0,
+            ATSC_4K = 1,
+            ATSC_SDI_4I = 2,
+            ATSC_MINI = 3,
+            TUNER = 4,
+            DXL = 5,
+            QIPD = 6,
+            IP_SDI_4I = 7,
+            ICC1TC = 8,
+            DX = 9,
+            SERVER = 10
+        };
+
         private Control[] m_tabPages;
         private Control m_enableActions;
         private Control m_enableUnits;

@@ -21,32 +21,32 @@ namespace NorteRex
             // Relies on the tab order matching UnitType values. The two shared update labels
             // change only when one of these tabs is selected; otherwise they keep their previous
             // text.
-            if (tabControlUnits.SelectedIndex == (int)UnitType.Qipd)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.QIPD)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.QIPD_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.QIPD_PACK);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitType.Atsc4k)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.ATSC_4K_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.ATSC_4K_PACK);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitType.Atsc4i)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.ATSC_SDI_4I_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.ATSC_SDI_4I_PACK);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitType.Ip4i)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.IP_SDI_4I_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.IP_SDI_4I_PACK);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitType.Icc1tc)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.ICC1TC_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.ICC1TC_PACK);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitType.AtscMini)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 this.labelQipdAdvUpdateDir.Text = m_directories.GetDir(DirType.ATSC_MINI_PACK);
                 this.labelQipdUpdateDir.Text = m_directories.GetDir(DirType.ATSC_MINI_PACK);
@@ -59,35 +59,35 @@ namespace NorteRex
 
             // Tabs not matched below, QbMod among them, fall back to the QMOD list.
             System.Windows.Forms.ListView listView = this.listViewQmods;
-            if (index == (int)UnitType.Tuners)
+            if (index == (int)UnitTab.TUNER)
             {
                 listView = this.listViewTuners;
             }
-            else if (index == (int)UnitType.Dxl)
+            else if (index == (int)UnitTab.DXL)
             {
                 listView = this.listViewDxl;
             }
-            else if (index == (int)UnitType.Qipd)
+            else if (index == (int)UnitTab.QIPD)
             {
                 listView = this.listViewQipd;
             }
-            else if (index == (int)UnitType.Atsc4k)
+            else if (index == (int)UnitTab.ATSC_4K)
             {
                 listView = this.listViewAtsc4K;
             }
-            else if (index == (int)UnitType.Atsc4i)
+            else if (index == (int)UnitTab.ATSC_SDI_4I)
             {
                 listView = this.listViewATSCSDI4I;
             }
-            else if (index == (int)UnitType.Ip4i)
+            else if (index == (int)UnitTab.IP_SDI_4I)
             {
                 listView = this.listViewIPSDI4i;
             }
-            else if (index == (int)UnitType.Icc1tc)
+            else if (index == (int)UnitTab.ICC1TC)
             {
                 listView = this.listViewICC1TC;
             }
-            else if (index == (int)UnitType.AtscMini)
+            else if (index == (int)UnitTab.ATSC_MINI)
             {
                 listView = this.listViewATSCmini;
             }
@@ -98,74 +98,74 @@ namespace NorteRex
             // whenever the tab or mode changes.
             if (this.radioBtnInternet.Checked)
             {
-                if (index == (int)UnitType.QbMod)
+                if (index == (int)UnitTab.QMOD)
                 {
                     this.ChangeColumnHeader(listView, 3, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Tuners)
+                else if (index == (int)UnitTab.TUNER)
                 {
                     this.ChangeColumnHeader(listView, 3, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Dxl)
+                else if (index == (int)UnitTab.DXL)
                 {
                     this.ChangeColumnHeader(listView, 3, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Qipd)
+                else if (index == (int)UnitTab.QIPD)
                 {
                     this.ChangeColumnHeader(listView, 5, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Atsc4k)
+                else if (index == (int)UnitTab.ATSC_4K)
                 {
                     this.ChangeColumnHeader(listView, 4, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Atsc4i)
+                else if (index == (int)UnitTab.ATSC_SDI_4I)
                 {
                     this.ChangeColumnHeader(listView, 4, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Qip)
+                else if (index == (int)UnitTab.QMOD)
                 {
                     this.ChangeColumnHeader(listView, 3, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.Ip4i)
+                else if (index == (int)UnitTab.IP_SDI_4I)
                 {
                     this.ChangeColumnHeader(listView, 5, IP_ADDR_HEADER);
                 }
-                else if (index == (int)UnitType.AtscMini)
+                else if (index == (int)UnitTab.ATSC_MINI)
                 {
                     this.ChangeColumnHeader(listView, 4, IP_ADDR_HEADER);
                 }
             }
             else
             {
-                if (index == (int)UnitType.Tuners)
+                if (index == (int)UnitTab.TUNER)
                 {
                     this.ChangeColumnHeader(listView, 3, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Dxl)
+                else if (index == (int)UnitTab.DXL)
                 {
                     this.ChangeColumnHeader(listView, 3, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Qipd)
+                else if (index == (int)UnitTab.QIPD)
                 {
                     this.ChangeColumnHeader(listView, 5, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Atsc4k)
+                else if (index == (int)UnitTab.ATSC_4K)
                 {
                     this.ChangeColumnHeader(listView, 4, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Atsc4i)
+                else if (index == (int)UnitTab.ATSC_SDI_4I)
                 {
                     this.ChangeColumnHeader(listView, 4, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Ip4i)
+                else if (index == (int)UnitTab.IP_SDI_4I)
                 {
                     this.ChangeColumnHeader(listView, 5, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.Icc1tc)
+                else if (index == (int)UnitTab.ICC1TC)
                 {
                     this.ChangeColumnHeader(listView, 5, COM_PORT_HEADER);
                 }
-                else if (index == (int)UnitType.AtscMini)
+                else if (index == (int)UnitTab.ATSC_MINI)
                 {
                     this.ChangeColumnHeader(listView, 4, COM_PORT_HEADER);
                 }

@@ -1,4 +1,3 @@
-using RalviDor;
 using Ionic.Zip;
 using Microsoft.Win32;
 using System;
@@ -9,14 +8,7 @@ using System.Windows.Forms;
 using WinSCP;
 using System.Management;
 using ServiceProcess = System.ServiceProcess;
-using RalviDor.Utils;
-using NorteRex.AppForms;
-using RalviDor.ClassLibrary;
-using RalviDor.Updates.ISO;
-using RalviDor.Common;
 using System.Linq;
-using RalviDor.Updates.SNMP;
-using RalviDor.Updates.OpenDuck;
 
 namespace NorteRex
 {
@@ -45,8 +37,6 @@ namespace NorteRex
         private static Ipsdi4iVersions m_ipsdi4iVersions = null;
         private static Icc1tcVersions m_icc1tcVersions = null;
         private static AtscMiniVersions m_atscminiVersions = null;
-
-        private static TkDir m_directories = null;
 
         private static string m_dbgPkgId = string.Empty;
 

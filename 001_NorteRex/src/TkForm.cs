@@ -407,23 +407,23 @@ namespace NorteRex
         {
             ListView lv = listViewQipd;
 
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 lv = listViewAtsc4K;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 lv = listViewATSCSDI4I;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 lv = listViewIPSDI4i;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 lv = listViewICC1TC;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 lv = listViewATSCmini;
             }
@@ -432,23 +432,23 @@ namespace NorteRex
             // The versions file must match the tab used for the list above, or the version check
             // would look at the wrong family.
             BaseVersionsFile verFile = m_qipdVersions;
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 verFile = m_atsc4KVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 verFile = m_atscsdi4iVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 verFile = m_ipsdi4iVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 verFile = m_icc1tcVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 verFile = m_atscminiVersions;
             }
@@ -585,23 +585,23 @@ namespace NorteRex
             if (uInfo == null) return;
 
             DirType fwPackDir = DirType.QIPD_PACK;
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 fwPackDir = DirType.ATSC_4K_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 fwPackDir = DirType.ATSC_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 fwPackDir = DirType.IP_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 fwPackDir = DirType.ICC1TC_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 fwPackDir = DirType.ATSC_MINI_PACK;
             }
@@ -641,23 +641,23 @@ namespace NorteRex
 
             string dir = m_directories.GetDir(fwPackDir);
             BaseVersionsFile fwVersion = m_qipdVersions;
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 fwVersion = m_atsc4KVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 fwVersion = m_atscsdi4iVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 fwVersion = m_ipsdi4iVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 fwVersion = m_icc1tcVersions;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 fwVersion = m_atscminiVersions;
             }
@@ -722,23 +722,23 @@ namespace NorteRex
         private void comboBoxQipdApp_MouseDown(object sender, MouseEventArgs e)
         {
             DirType dir = DirType.QIPD_PACK;
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 dir = DirType.ATSC_4K_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 dir = DirType.ATSC_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 dir = DirType.IP_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 dir = DirType.ICC1TC_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 dir = DirType.ATSC_MINI_PACK;
             }
@@ -762,23 +762,23 @@ namespace NorteRex
         private void comboBoxQipdBl_MouseDown(object sender, MouseEventArgs e)
         {
             DirType dir = DirType.QIPD_PACK;
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 dir = DirType.ATSC_4K_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 dir = DirType.ATSC_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 dir = DirType.IP_SDI_4I_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 dir = DirType.ICC1TC_PACK;
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 dir = DirType.ATSC_MINI_PACK;
             }
@@ -799,23 +799,23 @@ namespace NorteRex
             }
             string appVer = comboBoxQipdApp.SelectedItem.ToString();
 
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 m_atsc4KVersions.Write(appVer, m_atsc4KVersions.BlVersion);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 m_atscsdi4iVersions.Write(appVer, m_atscsdi4iVersions.BlVersion);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 m_ipsdi4iVersions.Write(appVer, m_ipsdi4iVersions.BlVersion);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 m_icc1tcVersions.Write(appVer, m_icc1tcVersions.BlVersion);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 m_atscminiVersions.Write(appVer, m_atscminiVersions.BlVersion);
             }
@@ -834,23 +834,23 @@ namespace NorteRex
             }
             string blVer = comboBoxQipdBl.SelectedItem.ToString();
 
-            if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_4K)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
                 m_atsc4KVersions.Write(m_atsc4KVersions.AppVersion, blVer);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
                 m_atscsdi4iVersions.Write(m_atscsdi4iVersions.AppVersion, blVer);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.IP_SDI_4I)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I)
             {
                 m_ipsdi4iVersions.Write(m_ipsdi4iVersions.AppVersion, blVer);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ICC1_TC)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC)
             {
                 m_icc1tcVersions.Write(m_icc1tcVersions.AppVersion, blVer);
             }
-            else if (tabControlUnits.SelectedIndex == (int)UnitCategory.ATSC_MINI)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 m_atscminiVersions.Write(m_atscminiVersions.AppVersion, blVer);
             }

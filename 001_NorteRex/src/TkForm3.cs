@@ -462,7 +462,7 @@ namespace NorteRex
             comboBoxQipdChMap.DisplayMember = "Name";
             int index = tabControlUnits.SelectedIndex;
             ListView list = listViewQipd;
-            if (index == (int) ProdIndex.IPSDI4i)
+            if (index == (int) UnitTab.IP_SDI_4I)
                 list = listViewIPSDI4i;
 
             if (list.Items.Count > 0)
@@ -735,7 +735,7 @@ namespace NorteRex
                 string folder = m_directories.GetDir(DirType.QIPD_PACK);
                 // The IP SDI 4i tab takes its default folder from that pack. Every other tab uses
                 // the QIPD folder.
-                if (tabIndex == (int)ProdIndex.IPSDI4i)
+                if (tabIndex == (int)UnitTab.IP_SDI_4I)
                     folder = m_directories.GetDir(DirType.IP_SDI_4I_PACK);
                 saveFileDialog1.InitialDirectory = folder;
                 saveFileDialog1.FileName = string.Empty;
@@ -772,7 +772,7 @@ namespace NorteRex
             {
                 int tabIndex = tabControlUnits.SelectedIndex;
                 string folder = m_directories.GetDir(DirType.QIPD_PACK);
-                if (tabIndex == (int)ProdIndex.IPSDI4i)
+                if (tabIndex == (int)UnitTab.IP_SDI_4I)
                     folder = m_directories.GetDir(DirType.IP_SDI_4I_PACK);
                 openFileDialog1.InitialDirectory = folder;
                 openFileDialog1.FileName = string.Empty;
@@ -805,7 +805,7 @@ namespace NorteRex
         {
             int tabIndex = tabControlUnits.SelectedIndex;
             ListView list = listViewQipd;
-            if (tabIndex == (int)ProdIndex.IPSDI4i)
+            if (tabIndex == (int)UnitTab.IP_SDI_4I)
                 list = listViewIPSDI4i;
             var items = list.CheckedItems;
 

@@ -12,7 +12,7 @@ namespace NorteRex
 	public class UbiAuxSegment : UpdateSegment
 	{
 		public UbiAuxSegment(UpdateThread updateThread, UpdateLog log)
-			: base(UpdateThread.SegmentType.UPDATE_UBI_AUX, updateThread, "UBI Aux Image", log)
+			: base(SegmentType.UPDATE_UBI_AUX, updateThread, "UBI Aux Image", log)
 		{
 		}
 
@@ -30,7 +30,7 @@ namespace NorteRex
 				m_updateLog.Add("UbiAuxSegment.UpdateNeeded(), Must setup aux_ubi.");
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("UbiAuxSegment.UpdateNeeded(), ending.");
 			return m_needsUpdate;
 		}
@@ -53,7 +53,7 @@ namespace NorteRex
 			reply = "tftp -g -r aux_ubi.img " + m_updateTh.LocalAddr.ToString();
             var file = m_updateTh.SendVerifyReply(reply, "tftp:", true, 20, TermComm.RETRY_CT);
             
-            TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+            TkForm.IncProgressBarUpdate(1);
 			if(file == null)
 			{
 				m_updateLog.Add("UbiAuxSegment.TftpFiles(), Error in aux_ubi transfer.");
@@ -102,7 +102,7 @@ namespace NorteRex
 			reply = m_updateTh.SendVerifyReply("ubiformat -y /dev/mtd5 -f aux_ubi.img -s 2048",
 				"error", true, 10, TermComm.RETRY_CT);
 			m_updateTh.Term.InputToString();
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			if(reply == null)
 			{
 				m_updateLog.Add("UbiAuxSegment.CopyToNand(), Error in ubiformat.");
@@ -122,7 +122,7 @@ namespace NorteRex
 	public class UbiSegment : UpdateSegment
 	{
 		public UbiSegment(UpdateThread updateThread, UpdateLog log)
-			: base(UpdateThread.SegmentType.UPDATE_UBI, updateThread, "UBI Image", log)
+			: base(SegmentType.UPDATE_UBI, updateThread, "UBI Image", log)
 		{
 		}
 
@@ -150,7 +150,7 @@ namespace NorteRex
 				m_needsUpdate = true;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("UbiSegment.UpdateNeeded(), ending.");
 			return m_needsUpdate;
 		}
@@ -172,7 +172,7 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			bool rv = false;
 			// At most two attempts. ErrFlag is cleared before the retry because TftpUbiTransfer
@@ -311,7 +311,7 @@ namespace NorteRex
             			digitCt = 0;
             		}
 
-            		TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_10);
+            		TkForm.IncProgressBarUpdate(10);
             		nPrevSize = nCurrSize;
             		System.Threading.Thread.Sleep(5000);
             	}
@@ -363,7 +363,7 @@ namespace NorteRex
 
 			// Writes the volume marked by OrigUbiLoc: HIGH uses ubi0_1 and LOW uses ubi0_0. The
 			// truncate and the write must target the same volume.
-			if(m_updateTh.OrigUbiLoc == UpdateThread.MemLoc.HIGH)
+			if(m_updateTh.OrigUbiLoc == MemoryLoc.HI)
 			{
 				reply = m_updateTh.SendVerifyReply("ubiupdatevol -t /dev/ubi0_1", "error",
 					true, 10, TermComm.RETRY_CT);
@@ -394,10 +394,10 @@ namespace NorteRex
 				}
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
             string replyStr;
-			if(m_updateTh.OrigUbiLoc == UpdateThread.MemLoc.HIGH)
+			if(m_updateTh.OrigUbiLoc == MemoryLoc.HI)
 			{
                 replyStr = "ubiupdatevol /dev/ubi0_1 " + "/dev/shm/" + TkForm.QmodConfig.FilenameUbiFS;
                 // Timeout 100, much longer than the other steps, because the whole file system
@@ -432,7 +432,7 @@ namespace NorteRex
 				}
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("UbiSegment.CopyToNand(), ending.");
 			return true;
 		}

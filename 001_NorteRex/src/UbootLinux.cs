@@ -21,7 +21,7 @@ namespace NorteRex
 		}
 
 		public UbootSegment(UpdateThread updateThread, UpdateLog log)
-			: base(UpdateThread.SegmentType.UPDATE_UBOOT, updateThread, "U-Boot Image", log)
+			: base(SegmentType.UPDATE_UBOOT, updateThread, "U-Boot Image", log)
 		{
 		}
 
@@ -84,7 +84,7 @@ namespace NorteRex
 					m_updateLog.Add("UbootSegment.UpdateNeeded(), encoder model 'G' cannot use u-boot "
 						+ "from this QMOD version. Update using " 
 						+ "2.5.6 or above.\r\n");
-					TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+					TkForm.IncProgressBarUpdate(1);
 					return m_needsUpdate;
 				}
 			}
@@ -118,7 +118,7 @@ namespace NorteRex
 				}
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("UbootSegment.UpdateNeeded(), ending.");
 			return m_needsUpdate;
 		}
@@ -169,7 +169,7 @@ namespace NorteRex
 				return false;
 			}
 
-            TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+            TkForm.IncProgressBarUpdate(1);
 
             m_updateLog.Add("UbootSegment.TftpFiles(), U-boot image copied.");
 
@@ -225,7 +225,7 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("UbootSegment.TftpFiles(), U-boot image verified.");
 			return true;
 		}
@@ -269,7 +269,7 @@ namespace NorteRex
 				fname += TkForm.QmodConfig.FilenameUbootM;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			string replyStr = string.Format("nandwrite -p -s 0x60000 /dev/mtd6 {0}", fname);
             // A reply is non-null only when "error" is absent. Output that contains "denied" is
@@ -302,7 +302,7 @@ namespace NorteRex
 	public class KernelSegment : UpdateSegment
 	{
 		public KernelSegment(UpdateThread updateThread, UpdateLog log)
-			: base(UpdateThread.SegmentType.UPDATE_KERNEL, updateThread, "Kernel Image", log)
+			: base(SegmentType.UPDATE_KERNEL, updateThread, "Kernel Image", log)
 		{
 		}
 
@@ -327,7 +327,7 @@ namespace NorteRex
 					m_updateLog.Add("KernelSegment.UpdateNeeded(), encoder model 'G' cannot use kernel "
 						+ "from this QMOD version. Update using " 
 						+ "2.5.6 or above.\r\n");
-					TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+					TkForm.IncProgressBarUpdate(1);
 					return m_needsUpdate;
 				}
 			}
@@ -352,7 +352,7 @@ namespace NorteRex
 				m_updateLog.Add("KernelSegment.UpdateNeeded(), Kernel OK.");
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("KernelSegment.UpdateNeeded(), ending.");
 			return m_needsUpdate;
 		}
@@ -382,7 +382,7 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 			m_updateLog.Add("KernelSegment.TftpFiles(), Kernel image copied.");
             // An "ls:" prefix means the file is absent. Otherwise the listing is searched for the
             // exact local byte count.
@@ -400,7 +400,7 @@ namespace NorteRex
 
             reply = m_updateTh.Term.SearchInput(dwSize.ToString(), true);
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			if(reply == null)
 			{
@@ -424,7 +424,7 @@ namespace NorteRex
 			string reply = null;
 			// The erase offset and the nandwrite offset must match the same half: HIGH is 0x220000
 			// and LOW is 0x000000, each 17 blocks of mtd3.
-			if(m_updateTh.OrigKernelLoc == UpdateThread.MemLoc.HIGH)
+			if(m_updateTh.OrigKernelLoc == MemoryLoc.HI)
 			{
 				reply = m_updateTh.SendWaitForReply("flash_erase /dev/mtd3 0x220000 17",
 					"#", true, 5, TermComm.RETRY_CT);
@@ -444,9 +444,9 @@ namespace NorteRex
 				return false;
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
-			if(m_updateTh.OrigKernelLoc == UpdateThread.MemLoc.HIGH)
+			if(m_updateTh.OrigKernelLoc == MemoryLoc.HI)
 			{
 				// The kernel file name is relative, so this relies on the working directory still
 				// being /dev/shm from TftpFiles.
@@ -485,7 +485,7 @@ namespace NorteRex
 				}
 			}
 
-			TkForm.IncProgressBarUpdate(TkForm.IncType.PROG_1);
+			TkForm.IncProgressBarUpdate(1);
 
 			if(reply == null)
 			{

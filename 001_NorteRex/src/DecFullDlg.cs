@@ -1,0 +1,8 @@
+using System;
+
+namespace NorteRex
+{
+    public class DecFullDlg : System.Windows.Forms.Form
+    {
+    }
+}

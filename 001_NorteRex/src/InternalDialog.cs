@@ -1,0 +1,8 @@
+using System;
+
+namespace NorteRex
+{
+    public class InternalDialog : System.Windows.Forms.Form
+    {
+    }
+}

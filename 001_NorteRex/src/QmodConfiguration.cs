@@ -1,0 +1,8 @@
+using System;
+
+namespace NorteRex
+{
+    public class QmodConfiguration
+    {
+    }
+}

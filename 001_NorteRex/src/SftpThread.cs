@@ -1,0 +1,12 @@
+using System;
+
+namespace NorteRex
+{
+    public class SftpThread
+    {
+    }
+
+    public class SftpCmdInfo
+    {
+    }
+}

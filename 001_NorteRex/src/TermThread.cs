@@ -1,0 +1,9 @@
+using System;
+
+namespace NorteRex
+{
+    public abstract class TermThread
+    {
+        protected virtual void DoSequence() { }
+    }
+}

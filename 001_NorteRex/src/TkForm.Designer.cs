@@ -1,0 +1,8 @@
+using System;
+
+namespace NorteRex
+{
+    partial class TkForm
+    {
+    }
+}
