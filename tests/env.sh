@@ -21,4 +21,8 @@ ip -n $UNITS_NS link set units0 up
 ip -n $NS route add default via 10.77.0.254 dev pc0
 for f in tests/env/*.sh; do [ -e "$f" ] && . "$f"; done
 ip netns exec $NS xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-    tests/bin/Debug/net48/Toolbox.Tests.dll "$@"
+    tests/bin/Debug/net48/Toolbox.Tests.dll "$@" | tee /tmp/$NS-xunit.txt
+rc=${PIPESTATUS[0]}
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/$NS-xunit.txt |
+    awk '{ printf "%d passed, %d failed, %d skipped\n", $1 - $2 - $3 - $4, $2 + $3, $4 }'
+exit $rc
