@@ -42,7 +42,7 @@ namespace NorteRex
         /// <summary>
         /// The USB link to a QMOD/QIP front panel shows as a USB or Remote NDIS network adapter.
         /// </summary>
-        public static bool IsUsbDescription(string description)
+        private static bool IsUsbDescription(string description)
         {
             return (description.IndexOf("USB", StringComparison.OrdinalIgnoreCase) >= 0 ||
                 description.IndexOf("Remote NDIS", StringComparison.OrdinalIgnoreCase) >= 0);
