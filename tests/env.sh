@@ -1,6 +1,6 @@
 #!/bin/bash
 # Run by run.sh in a mount namespace of its own: the PC side in namespace $NS (10.77.0.1),
-# the units in ${NS}u (10.77.0.11-.19); each tests/env/*.sh starts one stand-in or server.
+# the units in ${NS}u (10.77.0.11-.20); each tests/env/*.sh starts one stand-in or server.
 ROOT=$PWD
 export UNITS_NS=${NS}u PC_ADDR=10.77.0.1
 export MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:/tmp/$NS-eventlog
@@ -16,7 +16,7 @@ ip netns add $NS; ip -n $NS link set lo up
 ip -n $NS link add pc0 type veth peer name units0
 ip -n $NS addr add $PC_ADDR/24 dev pc0; ip -n $NS link set pc0 up
 ip netns add $UNITS_NS; ip -n $NS link set units0 netns $UNITS_NS; ip -n $UNITS_NS link set lo up
-for i in 11 12 13 14 15 16 17 18 19; do ip -n $UNITS_NS addr add 10.77.0.$i/24 dev units0; done
+for i in $(seq 11 20); do ip -n $UNITS_NS addr add 10.77.0.$i/24 dev units0; done
 ip -n $UNITS_NS link set units0 up
 ip -n $NS route add default via 10.77.0.254 dev pc0
 for f in tests/env/*.sh; do [ -e "$f" ] && . "$f"; done
