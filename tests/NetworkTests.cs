@@ -53,6 +53,7 @@ namespace NorteRex.Tests
         {
             LanInfo lan = new LanInfo();
             lan.InitializeAdapters();
+            UdpThreadMgr.ThreadFinished = null;     // a form of an earlier test may have hooked it
             UdpThreadMgr.StartUdpBroadcasts(lan.GetDefaultAdapter().IpAddress);
             Thread.Sleep(500);
             UdpThreadMgr.SendBroadcasts();
