@@ -116,7 +116,7 @@ namespace NorteRex
 		/// </summary>
 		public static String GetDataDirectory()
 		{
-            return Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), 
+            return Path.Combine(Path.GetPathRoot(String.IsNullOrEmpty(Environment.SystemDirectory) ? Path.GetTempPath() : Environment.SystemDirectory), 
 									TkDir.CR_DATA_DIRECTORY);
 		}
 

@@ -17,6 +17,7 @@ namespace NorteRex
         public TkForm(ServiceController serviceCtrl)
         {
             InitializeComponent();
+            ToolKit.TkEventLog = eventLog1;
             m_tftpdService = serviceCtrl;
         }
 

@@ -41,6 +41,25 @@ namespace NorteRex
         private InternalSettings m_internalSettings;
         private UserAddresses m_userAddresses;
         private static TkDir m_directories;
+        private SerialThreadMgr m_serialMgr;
+        private Tftpd32Mgr m_tftpMgr;
+        private System.ServiceProcess.ServiceController m_tftpdService;
+        private ManualsInfo m_manualsInfo;
+        private Control m_enableListViewManuals;
+        private System.Collections.Generic.List<CheckBox> m_baudRateCheckBoxes;
+        private TermThread m_tcpUpdate;
+        private AppBlSerialUpdate m_serialUpdate;
+        private bool m_updateCancel;
+        private ListViewItem[] m_updateArray;
+        private QipdChannelMap m_currentChMap;
+        private QipdChannelMap m_qipdFileChMap;
+
+        // Column header of the address column, labelLocalAddr without an adapter, labelWarnings.
+        private const string IP_ADDR_HEADER = "IP Address";
+        private const string COM_PORT_HEADER = "COM Port / Baud";
+        private const string IP_NO_CONNECTION = "No connection";
+        private const string SEARCH_IN_PROGRESS = "Searching for devices...";
+        private const string LOOKING_UP_VERSIONS = "Looking up versions on the server...";
         private RadioButton radioBtnUsb;
         private RadioButton radioBtnEthernet;
         private Button buttonRefresh;
