@@ -212,7 +212,7 @@ namespace NorteRex
                 this.checkBox460800 };
             for (int i = 0; i < baudRateBoxes.Length; i++)
             {
-                baudRateBoxes[i].Location = new Point(10 + (i % 4) * 100, 10 + (i / 4) * 28);
+                baudRateBoxes[i].Location = new Point(10 + (i % 4) * 110, 10 + (i / 4) * 28);
                 baudRateBoxes[i].MouseUp += this.checkBoxBaudRate_MouseUp;
             }
             actionPages[(int)ActionTab.DRIVER].Controls.AddRange(baudRateBoxes);

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceProcess;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace NorteRex.Tests
+{
+    public class FormTests
+    {
+        static T Field<T>(TkForm form, string name)
+        {
+            return (T)typeof(TkForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        // Job "start the toolbox": the main form opens, searches, and shows every unit page with
+        // its action pages (SetActionTabPages) without an exception.
+        [Fact]
+        public void FormShowsEveryUnitAndActionPage()
+        {
+            string appData = TkDir.GetAppDataDirectory(), data = TkDir.GetDataDirectory();
+            Directory.CreateDirectory(appData);
+            File.WriteAllText(Path.Combine(appData, "directories.txt"),
+                "QMOD " + Path.Combine(data, "Qmod") + "\nTUNER " + Path.Combine(data, "Tuner") + "\n");
+            File.WriteAllText(Path.Combine(appData, "internal.txt"), "INTERNAL off\nREGISTERNOSHOW on\n");
+            string[] expected = { "QMOD Update,Debug Package,Advanced,Command,Manuals",
+                "Pack Update,App/BL Update,Serial,Command,Manuals", "Pack Update,App/BL Update,Serial,Command,Manuals",
+                "Pack Update,App/BL Update,Serial,Command,Manuals", "Firmware Pack,Serial,Command,Manuals",
+                "DXL Update,Serial,Command,Manuals,App/BL Update", "Pack Update,App/BL Update,Channel Map,Serial,Command,Manuals",
+                "Pack Update,App/BL Update,Channel Map,Serial,Command,Manuals", "TC Update,Serial,Command,Manuals", "Manuals",
+                "Server,Recommended" };
+            Exception error = null;
+            ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
+            Application.ThreadException += onError;
+            try
+            {
+                using (TkForm form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR")))
+                {
+                    form.Show();
+                    TabControl units = Field<TabControl>(form, "tabControlUnits"), actions = Field<TabControl>(form, "tabControlActions");
+                    for (int i = 0; i < 600 && !Field<Control>(form, "m_enableUnits").Enabled; i++)
+                    {
+                        Thread.Sleep(50);
+                        Application.DoEvents();
+                    }
+                    Assert.Equal(expected.Length, units.TabCount);
+                    for (int u = 0; u < units.TabCount; u++)
+                    {
+                        units.SelectedIndex = u;
+                        Assert.Equal(u, units.SelectedIndex);
+                        Assert.Equal(expected[u], string.Join(",", actions.TabPages.Cast<TabPage>().Select(p => p.Text)));
+                        for (int a = 0; a < actions.TabCount; a++)
+                        {
+                            actions.SelectedIndex = a;
+                            Application.DoEvents();
+                            Assert.Equal(a, actions.SelectedIndex);
+                        }
+                    }
+                    form.Close();
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+            }
+            Assert.Null(error);
+        }
+    }
+}
