@@ -1,7 +1,8 @@
 #!/bin/bash
-# Starts the toolbox as installed: the units (device stand-in) and the SFTP server in network
-# namespaces of their own, as the tests have them (tests/env.sh less its test run), APP_DATA
-# seeded, then CrToolbox.exe inside the PC namespace on $DISPLAY, or under Xvfb without one.
+# Starts the toolbox as installed: network namespaces and the stand-ins of tests/env/*.sh (the
+# units of tests/data/units.conf, the SFTP server, ...) as the tests have them (tests/env.sh less
+# its test run), APP_DATA seeded, then CrToolbox.exe in the PC namespace on $DISPLAY, or under
+# Xvfb without one.
 # NS names the namespaces (default tbrun and tbrunu). Build first: dotnet build tests/Toolbox.Tests.csproj
 cd "$(dirname "$0")"
 if [ -z "$START_INNER" ]; then
