@@ -973,6 +973,9 @@ namespace NorteRex
                 // The selected tab is read before the pages are cleared, though it is not restored
                 // afterwards.
                 TabPage tabPage = tabControlActions.SelectedTab;
+                // Nothing stays selected while the pages go, so no page's handler runs on the way;
+                // Mono fails to remove a page that such a handler (COMMAND) has given the focus.
+                tabControlActions.SelectedIndex = -1;
                 // Every page is removed and only the set for this unit is added again; m_tabPages
                 // keeps the removed pages so they can be reused.
                 tabControlActions.Controls.Clear();
