@@ -23,8 +23,8 @@ namespace NorteRex
             this.saveFileDialog1 = new SaveFileDialog();
             this.eventLog1 = new System.Diagnostics.EventLog();
             ((System.ComponentModel.ISupportInitialize)(this.eventLog1)).BeginInit();
-            this.eventLog1.Log = "Application";
-            this.eventLog1.Source = "Tftpd32_CR";
+            this.eventLog1.Log = "CR Toolbox";
+            this.eventLog1.Source = "CrToolbox";
             this.eventLog1.EnableRaisingEvents = true;
             ((System.ComponentModel.ISupportInitialize)(this.eventLog1)).EndInit();
             this.components.Add(this.eventLog1);
