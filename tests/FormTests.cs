@@ -60,6 +60,7 @@ namespace NorteRex.Tests
                         }
                     }
                     form.Close();
+                    UdpThreadMgr.ThreadFinished = null;     // Shown hooked it for the process's life
                 }
             }
             finally
