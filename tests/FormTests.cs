@@ -35,6 +35,10 @@ namespace NorteRex.Tests
             Exception error = null;
             ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
             Application.ThreadException += onError;
+            // A message box would wait for a click: it is closed and its text kept.
+            string dialogs = "";
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 1000, Enabled = true };
+            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => !(f is TkForm)).ToList().ForEach(f => { dialogs += f.Text; f.Close(); });
             try
             {
                 using (TkForm form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR")))
@@ -66,8 +70,10 @@ namespace NorteRex.Tests
             finally
             {
                 Application.ThreadException -= onError;
+                guard.Dispose();
             }
             Assert.Null(error);
+            Assert.Equal("", dialogs);
         }
     }
 }
