@@ -99,12 +99,11 @@ class Unit:
         c, elf = self.c, bytearray(b'\x7fELF')
         self.fs = {p: bytearray(elf) for p in ('/usr/sbin/fw_printenv', '/mnt/cr/functest.out',
                    '/mnt/cr/WrSPI.out', '/mnt/cr/cpu_stats_4.out', '/mnt/cr/cr_encoder.out',
-                   '/mnt/cr/libapp_dm8168_arl.so.1')}
+                   '/mnt/cr/libapp_dm8168_arl.so.1', '/mnt/cr/clone.out')}
         self.fs['/mnt/cr/export_path.sh'] = bytearray(b'export PATH=$PATH:/mnt/cr\n')
         self.fs['/mnt/aux/errors/error_msg.txt'] = bytearray()
         self.fs['/mnt/aux/debug/it_configs.txt'] = bytearray(b'input=1 bitrate=19.39\n')
-        self.fs[CLO] = bytearray(('UNIT_NAME=%s\nMODEL=%s\nIP_ADDR=%s\n' % (
-            c.get('name', ''), self.model, self.addr)).encode())
+        self.fs[CLO] = self.clone_data(c.get('name', ''))
         self.links = {'/usr/sbin/fw_setenv': 'fw_printenv', '/mnt/cr/libapp_dm8168_arl.so': 'libapp_dm8168_arl.so.1'}
         self.dirs = {'/', '/dev', '/dev/shm', '/tmp', '/usr', '/mnt', '/mnt/aux'}
         self.dirs |= {posixpath.dirname(p) for p in list(self.fs) + list(self.links)}
@@ -144,6 +143,9 @@ class Unit:
             self.fs['/mnt/cr/qmod_version.txt'] = bytearray(
                 (ver if ver.startswith('QMOD_v') else 'QMOD_v' + ver.lstrip('v')).encode() + b'\n')
         self.aux, self.encoder = True, True
+
+    def clone_data(self, name):
+        return bytearray(('UNIT_NAME=%s\nMODEL=%s\nIP_ADDR=%s\n' % (name, self.model, self.addr)).encode())
 
     def qver(self):
         m = re.search(rb'QMOD_v(\S+)', self.fs.get('/mnt/cr/qmod_version.txt', b''))
@@ -538,6 +540,19 @@ class Shell:
     def p_tool(self, name, a, inp, p):
         return 'cpu: 23% idle: 77%\n' if 'cpu_stats' in name else ''
 
+    def p_clone(self, name, a, inp, p):
+        """clone.out -c FILE writes the unit's settings to FILE as a clone file; clone.out -w FILE
+        makes FILE the unit's custom reset data, with -n keeping the unit's own IP_ADDR."""
+        data = self.read(a[1]) if len(a) > 1 and a[0] == '-w' else None
+        if len(a) > 1 and a[0] == '-c':
+            self.write(a[1], self.u.clone_data(self.u.name()))
+        elif data is None:
+            return self.e("clone.out: can't open '%s'" % ' '.join(a[1:2]))
+        else:
+            self.u.fs[CLO] = bytearray(re.sub(rb'IP_ADDR=.*', b'IP_ADDR=' + self.u.addr.encode(), bytes(data))
+                                       if '-n' in a else data)
+        return ''
+
     def p_update(self, name, a, inp, p):
         """A fetched updater: vga_edid.out writes the VGA EDID, any other the LCD/keyboard firmware."""
         ver = version_of(self.u.fs[p], self.u.origin.get(p, p))
@@ -565,7 +580,7 @@ BUILTIN = {'cd': Shell.c_cd, 'ls': Shell.c_ls, 'cat': Shell.c_cat, 'head': Shell
            'flash_erase': Shell.c_flash_erase, 'nandwrite': Shell.c_nandwrite, 'ubidetach': Shell.c_ubidetach,
            'ubiformat': Shell.c_ubiformat, 'ubiupdatevol': Shell.c_ubiupdatevol, 'tftp': Shell.c_tftp}
 PROGRAMS = {'fw_printenv': Shell.p_printenv, 'fw_setenv': Shell.p_printenv, 'functest.out': Shell.p_functest,
-            'WrSPI.out': Shell.p_tool, 'cpu_stats_4.out': Shell.p_tool, 'cr_encoder.out': Shell.p_tool}
+            'clone.out': Shell.p_clone, 'WrSPI.out': Shell.p_tool, 'cpu_stats_4.out': Shell.p_tool, 'cr_encoder.out': Shell.p_tool}
 
 
 def lines(conn):
