@@ -39,6 +39,9 @@ namespace NorteRex
         /// </summary>
         protected override void DoSequence()
         {
+            if (String.IsNullOrEmpty(m_appPath) && String.IsNullOrEmpty(m_blPath))
+                return;
+
             for (int i = 0; i < 2 && !m_errFlag && !m_cancelFlag; i++)
             {
                 bool isApp = (i == 0);
