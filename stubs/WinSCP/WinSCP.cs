@@ -28,11 +28,6 @@ namespace WinSCP
     {
         internal SessionRemoteException Failure;
 
-        public bool IsSuccess
-        {
-            get { return Failure == null; }
-        }
-
         public void Check()
         {
             if (Failure != null)
