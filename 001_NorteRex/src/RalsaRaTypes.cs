@@ -244,13 +244,14 @@ namespace NorteRex
         ICC1TC_PACK,
 
 		ATSC_MINI_PACK,
-		QIPD_FULL_PACK,
-		ATSC_4K_FULL_PACK,
 		/// <summary>
 		/// MAX equals the number of directory types; a new type added after MAX would fall outside
 		/// arrays sized by it.
 		/// </summary>
-		MAX
+		MAX,
+		// The full decoder images lie in their decoder pack folders
+		QIPD_FULL_PACK = QIPD_PACK,
+		ATSC_4K_FULL_PACK = ATSC_4K_PACK
 	};
 
     // "qmod.log" - logExt.0_FULL.tia3521

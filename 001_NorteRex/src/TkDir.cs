@@ -100,7 +100,7 @@ namespace NorteRex
             // The size of 12 covers slots 0 to 11. The literal indexes in Read and Write must
             // agree with the DirType values; for example, the DXL line fills slot 2, which the
             // default check reads as DirType.DXL_PACK.
-            m_dirArray = new String[(int)DirType.MAX];
+            m_dirArray = new String[12];
 
             m_dirArray[4] = GetDataDirectory();
             m_dirArray[5] = GetAppDataDirectory();
