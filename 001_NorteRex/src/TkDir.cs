@@ -116,7 +116,7 @@ namespace NorteRex
 		/// </summary>
 		public static String GetDataDirectory()
 		{
-            return Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), 
+            return Path.Combine(Path.GetPathRoot(String.IsNullOrEmpty(Environment.SystemDirectory) ? Path.GetTempPath() : Environment.SystemDirectory), 
 									TkDir.CR_DATA_DIRECTORY);
 		}
 
@@ -262,6 +262,9 @@ namespace NorteRex
                     	m_dirArray[(int)DirType.ATSC_MINI_PACK] = Path.Combine(TkDir.GetDataDirectory(), "AtscMini");
                         Write();
                     }
+                    // The full decoder images are kept in their decoder's pack folder.
+                    m_dirArray[(int)DirType.QIPD_FULL_PACK] = m_dirArray[(int)DirType.QIPD_PACK];
+                    m_dirArray[(int)DirType.ATSC_4K_FULL_PACK] = m_dirArray[(int)DirType.ATSC_4K_PACK];
 
                     //Verify that none of the directories are null
                     foreach (string dirVar in m_dirArray)
