@@ -262,9 +262,6 @@ namespace NorteRex
                     	m_dirArray[(int)DirType.ATSC_MINI_PACK] = Path.Combine(TkDir.GetDataDirectory(), "AtscMini");
                         Write();
                     }
-                    // The full decoder images are kept in their decoder's pack folder.
-                    m_dirArray[(int)DirType.QIPD_FULL_PACK] = m_dirArray[(int)DirType.QIPD_PACK];
-                    m_dirArray[(int)DirType.ATSC_4K_FULL_PACK] = m_dirArray[(int)DirType.ATSC_4K_PACK];
 
                     //Verify that none of the directories are null
                     foreach (string dirVar in m_dirArray)
