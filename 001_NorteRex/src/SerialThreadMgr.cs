@@ -432,7 +432,7 @@ namespace NorteRex
             {
                 if (m_serialThreads.Count > 0)
                 {
-                    foreach (SerialInfoThread thread in m_serialThreads)
+                    foreach (SerialThread thread in m_serialThreads)
                     {
                         if (thread != null)
                             thread.ClosePort();

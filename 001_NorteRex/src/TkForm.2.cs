@@ -282,7 +282,7 @@ namespace NorteRex
                 if (tabControlUnits.SelectedIndex == (int)UnitTab.TUNER)
                 {
                     tabControlUnits.SelectedIndex = (int)UnitTab.QMOD;
-                    SetActionTabPages(UnitTab.TUNER);
+                    SetActionTabPages(UnitTab.QMOD);
                 }
                 m_currentAdapter = usb;
                 radioBtnEthernet.Checked = false;
@@ -493,7 +493,7 @@ namespace NorteRex
 
                 // Each unit goes into at most one view: the first block that matches the tab and
                 // device type adds it and continues.
-                if (tabIndex == (int)UnitTab.SERVER && unit.Device == DeviceType.QMOD)
+                if (tabIndex == (int)UnitTab.QMOD && unit.Device == DeviceType.QMOD)
                 {
                    ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
                     lvItem.Tag = unit;
@@ -751,7 +751,7 @@ namespace NorteRex
             // Only a unit from the first row is read here. The lookup itself is given the whole
             // unitList, not just the rows on this tab.
             UnitInfo unit = (UnitInfo)listView.Items[0].Tag;
-            if (tabIndex == (int)UnitTab.SERVER )
+            if (tabIndex == (int)UnitTab.QMOD )
             {
                 m_termMgr.StartUnitInfo(TermSequence.GET_QMOD_INFO, m_currentAdapter.IpAddress, unitList);
             }
@@ -941,7 +941,7 @@ namespace NorteRex
             FindInternetDevices();
             if (m_currentAdapter != null )
             {
-                if (m_tftpMgr == null)
+                if (m_tftpMgr != null)
                 {
                     string tftpDir = m_directories.GetDir(DirType.DATA);
                     labelTftpDir.Text = tftpDir; 

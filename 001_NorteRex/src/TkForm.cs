@@ -756,7 +756,7 @@ namespace NorteRex
         {
             DirType dir = DirType.ICC1TC_PACK;
 
-            RefreshVersionComboBox(dir, true);
+            RefreshVersionComboBox(dir, false);
         }
 
         private void comboBoxQipdBl_MouseDown(object sender, MouseEventArgs e)

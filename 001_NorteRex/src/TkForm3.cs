@@ -475,7 +475,7 @@ namespace NorteRex
 
             int found = -1;
             if (currentCh != string.Empty)
-                found = comboBoxQipdChMap.Items.IndexOf(currentCh);
+                found = comboBoxQipdChMap.FindStringExact(currentCh);
 
             // When the previously shown unit cannot be matched, the first unit is selected.
             if (found == -1 && comboBoxQipdChMap.Items.Count > 0)

@@ -411,7 +411,7 @@ namespace NorteRex
                 // Determine the latest version number of the pack firmware we'll be fetching
                 //
                 TriPartVersion latestVersion = null;
-                FileInfo[] fileInfoArray = TkDir.GetFwFileInfo(packDir, isBootLoader);
+                FileInfo[] fileInfoArray = TkDir.GetFwFileInfo(packDir, !isBootLoader);
                 if (fileInfoArray != null)
                 {
                     foreach (FileInfo fi in fileInfoArray)
