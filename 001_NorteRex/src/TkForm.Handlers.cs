@@ -43,11 +43,6 @@ namespace NorteRex
 
         private void TermThreadFinished(object sender, EventArgs e)
         {
-            if (this.InvokeRequired)
-            {
-                this.BeginInvoke(new EventHandler(TermThreadFinished), new object[] { sender, e });
-                return;
-            }
             ThreadResult result = (ThreadResult)sender;
             string cloneFile = Path.Combine(GetDir(DirType.DATA), TkDir.CUSTOM_RESET_FILE);
             switch (result.TermSequence)
@@ -133,28 +128,27 @@ namespace NorteRex
                 return;
             }
             SftpCmdInfo cmdInfo = (SftpCmdInfo)sender;
-            string tempPath = Path.Combine(Path.Combine(GetDir(DirType.APP_DATA), TkDir.TEMP_SUBDIR), cmdInfo.FileName);
             if (cmdInfo.Cmd == SftpCmd.DOWNLOAD_FILES_LIST)
             {
                 if (cmdInfo.FilesType == DlFilesType.MANUALS)
                 {
-                    m_manualsInfo.Read(tempPath);
+                    m_manualsInfo.Read(cmdInfo.LocalPath);
                     FillListViewManuals();
                     SetLabelWarnings(LOOKING_UP_VERSIONS, "");
                 }
                 else
                 {
-                    m_verInfo.Read(cmdInfo.FilesType, tempPath);
+                    m_verInfo.Read(cmdInfo.FilesType, cmdInfo.LocalPath);
                 }
                 // The manuals list is the last of the three that RefreshVersions asks for.
                 SetDownloads(cmdInfo.FilesType == DlFilesType.MANUALS);
             }
             else if (cmdInfo.Cmd == SftpCmd.DOWNLOAD_FILE && cmdInfo.FilePath.StartsWith(TkDir.MANUALS_DIR))
             {
-                if (!cmdInfo.ErrFlag)
+                if (cmdInfo.ErrorMsg == string.Empty)
                 {
-                    File.Copy(tempPath, Path.Combine(GetDir(DirType.MANUALS), cmdInfo.FileName), true);
-                    File.Delete(tempPath);
+                    File.Copy(cmdInfo.LocalPath, Path.Combine(GetDir(DirType.MANUALS), cmdInfo.FileName), true);
+                    File.Delete(cmdInfo.LocalPath);
                 }
                 m_manualsLeft--;
                 SetProgressBar(TkCtrlId.PB_MANUALS, (m_manualsCount - m_manualsLeft) * 100 / m_manualsCount);
@@ -167,7 +161,7 @@ namespace NorteRex
             }
             else if (cmdInfo.Cmd == SftpCmd.DOWNLOAD_FILE)
             {
-                DownloadFinished(cmdInfo, tempPath);
+                DownloadFinished(cmdInfo);
             }
         }
 
@@ -176,22 +170,22 @@ namespace NorteRex
         /// lists refilled so the new version is offered. The toolbox itself is installed by
         /// running the downloaded installer, which replaces this program.
         /// </summary>
-        private void DownloadFinished(SftpCmdInfo cmdInfo, string tempPath)
+        private void DownloadFinished(SftpCmdInfo cmdInfo)
         {
             FwPack packType = cmdInfo.PackType;
             if (packType == FwPack.TOOLBOX)
             {
                 CloseWaitDialog();
             }
-            if (cmdInfo.ErrFlag)
+            if (cmdInfo.ErrorMsg != string.Empty)
             {
-                MessageBox.Show("Download of " + cmdInfo.FileName + " failed.", "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(cmdInfo.ErrorMsg, "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             else if (packType == FwPack.TOOLBOX)
             {
                 try
                 {
-                    Process.Start(tempPath);
+                    Process.Start(cmdInfo.LocalPath);
                     Close();
                     return;
                 }
@@ -203,7 +197,7 @@ namespace NorteRex
             else
             {
                 DirType dirType = PACK_DIRS[(int)packType];
-                using (ZipFile zip = ZipFile.Read(tempPath))
+                using (ZipFile zip = ZipFile.Read(cmdInfo.LocalPath))
                 {
                     zip.ExtractAll(GetDir(dirType), ExtractExistingFileAction.OverwriteSilently);
                 }
