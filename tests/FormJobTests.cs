@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceProcess;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace NorteRex.Tests
+{
+    // Jobs that end in the form's completion handlers, driven as a user drives the form: against
+    // the device stand-in, the SFTP server and the TFTP service of tests/env.
+    public class FormJobTests : IDisposable
+    {
+        private TkForm m_form;
+        private System.Windows.Forms.Timer m_guard = new System.Windows.Forms.Timer { Interval = 500 };
+        private List<string> m_dialogs = new List<string>();
+
+        private T Get<T>(string name)
+        {
+            return (T)typeof(TkForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(m_form);
+        }
+
+        private static bool Pump(Func<bool> done, int seconds)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end; )
+            {
+                Thread.Sleep(20);
+                Application.DoEvents();
+            }
+            return done();
+        }
+
+        // Starts the toolbox with its QMOD pack folder and waits until the search has ended and
+        // the server lists are read. Message boxes are closed and noted, so none blocks a test.
+        private void StartForm(string qmodDir)
+        {
+            string appData = TkDir.GetAppDataDirectory(), data = TkDir.GetDataDirectory();
+            Directory.CreateDirectory(appData);
+            File.WriteAllText(Path.Combine(appData, "directories.txt"), "QMOD " + qmodDir + "\nTUNER " + Path.Combine(data, "Tuner") + "\n");
+            File.WriteAllText(Path.Combine(appData, "internal.txt"), "INTERNAL off\nREGISTERNOSHOW on\n");
+            File.Delete(Path.Combine(appData, TkDir.UPDATE_CONFIG_FILE));
+            m_form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR"));
+            m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToList().ForEach(f => { m_dialogs.Add(f.Text); f.Close(); });
+            m_guard.Start();
+            m_form.Show();
+            Assert.True(Pump(() => Get<Control>("m_enableUnits").Enabled && Get<Button>("buttonRefreshVersions").Enabled, 120));
+        }
+
+        public void Dispose()
+        {
+            m_guard.Dispose();
+            m_form.Close();
+            m_form.Dispose();
+            UdpThreadMgr.ThreadFinished = null;
+            Assert.Empty(m_dialogs);
+        }
+
+        // Selects a unit page and waits until its list holds count units whose details are read.
+        private List<UnitInfo> SelectUnits(TkForm.UnitTab tab, int count)
+        {
+            Get<TabControl>("tabControlUnits").SelectedIndex = (int)tab;
+            ListView list = Get<TabControl>("tabControlUnits").SelectedTab.Controls.OfType<ListView>().First();
+            Func<List<UnitInfo>> units = () => list.Items.Cast<ListViewItem>().Select(i => (UnitInfo)i.Tag).ToList();
+            Assert.True(Pump(() => units().Count >= count && units().All(u => u.LookupDone), 60));
+            list.Items.Cast<ListViewItem>().ToList().ForEach(i => i.Checked = i.Index < count);
+            return units().Take(count).ToList();
+        }
+
+        private void Click(string button)
+        {
+            Button b = Get<Button>(button);
+            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)b.Parent;
+            Assert.True(b.Enabled);
+            b.PerformClick();
+        }
+
+        [Fact]
+        public void QmodUpdateOfTwoUnitsUpdatesBoth()
+        {
+            string qmodDir = Path.Combine(TkDir.GetDataDirectory(), "QmodUpdate");
+            Directory.CreateDirectory(qmodDir);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "qmodpack")))
+            {
+                File.Copy(file, Path.Combine(qmodDir, Path.GetFileName(file)), true);
+            }
+            StartForm(qmodDir);
+            List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QMOD, 2);
+            Click("buttonStartUpdate");
+            Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonStartUpdate").Enabled, 1200));
+            foreach (UnitInfo unit in units)
+            {
+                Assert.Equal("Success", Get<ListView>("listViewQmods").Items[unit.Index].SubItems[2].Text);
+            }
+        }
+
+        [Fact]
+        public void ChannelMapReachesTwoUnits()
+        {
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QIPD, 2);
+            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)Get<Button>("buttonQipdSend").Parent;
+            Get<TextBox>("textBoxQipdCh").Text = "5-1";
+            Get<TextBox>("textBoxQipdChName").Text = "JOBTEST";
+            Get<TextBox>("textBoxQipdProg").Text = "3";
+            Get<TextBox>("textBoxQipdIpAddr").Text = "239.1.1.5";
+            Get<TextBox>("textBoxQipdPort").Text = "5000";
+            Click("buttonQipdAdd");
+            Assert.True(Pump(() => Get<Button>("buttonQipdSend").Enabled, 30));
+            Click("buttonQipdSend");
+            Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonQipdSend").Enabled, 60));
+            foreach (UnitInfo unit in units)
+            {
+                Assert.Contains("JOBTEST", TkForm.SendCmd(unit, ">LC", true, 10));
+            }
+        }
+
+        [Fact]
+        public void DebugPackageEndsAsZip()
+        {
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            SelectUnits(TkForm.UnitTab.QMOD, 1);
+            Get<RichTextBox>("richTextBoxDescription").Text = "Job test";
+            Click("buttonGetDbgPkg");
+            Label label = Get<Label>("labelGetDbgPkg");
+            Assert.True(Pump(() => label.Text != "Working ..." && Get<Button>("buttonGetDbgPkg").Enabled, 120));
+            string package = Get<Label>("labelDbgPkgPath").Text;
+            Assert.Equal("Done", label.Text);
+            Assert.True(File.Exists(Path.Combine(package, Path.GetFileName(package) + ".zip")));
+        }
+
+        [Fact]
+        public void DownloadedPackIsUnzippedAndOffered()
+        {
+            string qmodDir = Path.Combine(TkDir.GetDataDirectory(), "QmodDownload");
+            StartForm(qmodDir);
+            Click("buttonUpdateDownload");
+            ComboBox versions = Get<ComboBox>("comboBoxQmodVer");
+            Assert.True(Pump(() => versions.Items.Contains("3.2.1") && Get<Button>("buttonUpdateDownload").Enabled, 60));
+            Assert.True(File.Exists(Path.Combine(qmodDir, "qmodconfig-3.2.1.txt")));
+        }
+
+        [Fact]
+        public void CommandReplyShowsInRx()
+        {
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            UnitInfo unit = SelectUnits(TkForm.UnitTab.QIPD, 1)[0];
+            TextBox cmd = Get<TextBox>("textBoxCmd");
+            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)cmd.Parent;
+            cmd.Text = ">0NM";
+            typeof(TkForm).GetMethod("textBoxCmd_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, new object[] { cmd, new KeyEventArgs(Keys.Enter) });
+            TextBox rx = Get<TextBox>("textBoxRx");
+            Assert.True(Pump(() => rx.Text.Contains(unit.Name), 20));
+            Assert.Contains(">0NM", Get<TextBox>("textBoxTx").Text);
+        }
+    }
+}
