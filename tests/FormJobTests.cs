@@ -10,8 +10,9 @@ using Xunit;
 
 namespace NorteRex.Tests
 {
-    // Jobs that end in the form's completion handlers, driven as a user drives the form: against
-    // the device stand-in, the SFTP server and the TFTP service of tests/env.
+    // Jobs that end in the form's completion handlers, driven as a user drives the form, against
+    // the stand-ins of tests/env: the units found on the LAN, a second QMOD and QIP-D typed in
+    // (30-formunits.sh), the SFTP server and the TFTP service.
     public class FormJobTests : IDisposable
     {
         private TkForm m_form;
@@ -41,6 +42,7 @@ namespace NorteRex.Tests
             Directory.CreateDirectory(appData);
             File.WriteAllText(Path.Combine(appData, "directories.txt"), "QMOD " + qmodDir + "\nTUNER " + Path.Combine(data, "Tuner") + "\n");
             File.WriteAllText(Path.Combine(appData, "internal.txt"), "INTERNAL off\nREGISTERNOSHOW on\n");
+            File.WriteAllText(Path.Combine(appData, "useraddresses.txt"), "127.0.0.21 QMOD-HDMI2\n127.0.0.22 QIP-D\n");
             File.Delete(Path.Combine(appData, TkDir.UPDATE_CONFIG_FILE));
             m_form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR"));
             m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToList().ForEach(f => { m_dialogs.Add(f.Text); f.Close(); });
@@ -72,7 +74,10 @@ namespace NorteRex.Tests
         private void Click(string button)
         {
             Button b = Get<Button>(button);
-            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)b.Parent;
+            if (b.Parent is TabPage)
+            {
+                Get<TabControl>("tabControlActions").SelectedTab = (TabPage)b.Parent;
+            }
             Assert.True(b.Enabled);
             b.PerformClick();
         }
@@ -80,20 +85,13 @@ namespace NorteRex.Tests
         [Fact]
         public void QmodUpdateOfTwoUnitsUpdatesBoth()
         {
-            string qmodDir = Path.Combine(TkDir.GetDataDirectory(), "QmodUpdate");
-            Directory.CreateDirectory(qmodDir);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "qmodpack")))
-            {
-                File.Copy(file, Path.Combine(qmodDir, Path.GetFileName(file)), true);
-            }
-            StartForm(qmodDir);
-            List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QMOD, 2);
+            StartForm(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "qmodpack"));
+            SelectUnits(TkForm.UnitTab.QMOD, 2);
             Click("buttonStartUpdate");
             Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonStartUpdate").Enabled, 1200));
-            foreach (UnitInfo unit in units)
-            {
-                Assert.Equal("Success", Get<ListView>("listViewQmods").Items[unit.Index].SubItems[2].Text);
-            }
+            // A new search reads both units again: each now reports the pack's version.
+            Click("buttonRefresh");
+            Assert.All(SelectUnits(TkForm.UnitTab.QMOD, 2), u => Assert.Equal("2.5.7", u.Version1));
         }
 
         [Fact]
