@@ -100,7 +100,7 @@ namespace NorteRex
             // The size of 12 covers slots 0 to 11. The literal indexes in Read and Write must
             // agree with the DirType values; for example, the DXL line fills slot 2, which the
             // default check reads as DirType.DXL_PACK.
-            m_dirArray = new String[(int)DirType.MAX];
+            m_dirArray = new String[12];
 
             m_dirArray[4] = GetDataDirectory();
             m_dirArray[5] = GetAppDataDirectory();
@@ -262,9 +262,6 @@ namespace NorteRex
                     	m_dirArray[(int)DirType.ATSC_MINI_PACK] = Path.Combine(TkDir.GetDataDirectory(), "AtscMini");
                         Write();
                     }
-                    // The full decoder images are kept in their decoder's pack folder.
-                    m_dirArray[(int)DirType.QIPD_FULL_PACK] = m_dirArray[(int)DirType.QIPD_PACK];
-                    m_dirArray[(int)DirType.ATSC_4K_FULL_PACK] = m_dirArray[(int)DirType.ATSC_4K_PACK];
 
                     //Verify that none of the directories are null
                     foreach (string dirVar in m_dirArray)
