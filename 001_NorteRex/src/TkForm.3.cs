@@ -41,6 +41,25 @@ namespace NorteRex
         private InternalSettings m_internalSettings;
         private UserAddresses m_userAddresses;
         private static TkDir m_directories;
+        private SerialThreadMgr m_serialMgr;
+        private Tftpd32Mgr m_tftpMgr;
+        private System.ServiceProcess.ServiceController m_tftpdService;
+        private ManualsInfo m_manualsInfo;
+        private Control m_enableListViewManuals;
+        private System.Collections.Generic.List<CheckBox> m_baudRateCheckBoxes;
+        private TermThread m_tcpUpdate;
+        private AppBlSerialUpdate m_serialUpdate;
+        private bool m_updateCancel;
+        private ListViewItem[] m_updateArray;
+        private QipdChannelMap m_currentChMap;
+        private QipdChannelMap m_qipdFileChMap;
+
+        // Column header of the address column, labelLocalAddr without an adapter, labelWarnings.
+        private const string IP_ADDR_HEADER = "IP Address";
+        private const string COM_PORT_HEADER = "COM Port / Baud";
+        private const string IP_NO_CONNECTION = "No connection";
+        private const string SEARCH_IN_PROGRESS = "Searching for devices...";
+        private const string LOOKING_UP_VERSIONS = "Looking up versions on the server...";
         private RadioButton radioBtnUsb;
         private RadioButton radioBtnEthernet;
         private Button buttonRefresh;
@@ -954,6 +973,9 @@ namespace NorteRex
                 // The selected tab is read before the pages are cleared, though it is not restored
                 // afterwards.
                 TabPage tabPage = tabControlActions.SelectedTab;
+                // Nothing stays selected while the pages go, so no page's handler runs on the way;
+                // Mono fails to remove a page that such a handler (COMMAND) has given the focus.
+                tabControlActions.SelectedIndex = -1;
                 // Every page is removed and only the set for this unit is added again; m_tabPages
                 // keeps the removed pages so they can be reused.
                 tabControlActions.Controls.Clear();
