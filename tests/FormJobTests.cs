@@ -45,7 +45,7 @@ namespace NorteRex.Tests
             File.WriteAllText(Path.Combine(appData, "useraddresses.txt"), "127.0.0.21 QMOD-HDMI2\n127.0.0.22 QIP-D\n");
             File.Delete(Path.Combine(appData, TkDir.UPDATE_CONFIG_FILE));
             m_form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR"));
-            m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToList().ForEach(f => { m_dialogs.Add(f.Text); f.Close(); });
+            m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToList().ForEach(f => { m_dialogs.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
             m_guard.Start();
             m_form.Show();
             Assert.True(Pump(() => Get<Control>("m_enableUnits").Enabled && Get<Button>("buttonRefreshVersions").Enabled, 120));
@@ -71,15 +71,20 @@ namespace NorteRex.Tests
             return units().Take(count).ToList();
         }
 
+        // Shows the action page that holds the control (selecting a page clears its fields).
+        private void Page(string control)
+        {
+            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)Get<Control>(control).Parent;
+        }
+
         private void Click(string button)
         {
-            Button b = Get<Button>(button);
-            if (b.Parent is TabPage)
+            if (Get<Button>(button).Parent is TabPage)
             {
-                Get<TabControl>("tabControlActions").SelectedTab = (TabPage)b.Parent;
+                Page(button);
             }
-            Assert.True(b.Enabled);
-            b.PerformClick();
+            Assert.True(Get<Button>(button).Enabled);
+            Get<Button>(button).PerformClick();
         }
 
         [Fact]
@@ -99,7 +104,7 @@ namespace NorteRex.Tests
         {
             StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
             List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QIPD, 2);
-            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)Get<Button>("buttonQipdSend").Parent;
+            Page("buttonQipdSend");
             Get<TextBox>("textBoxQipdCh").Text = "5-1";
             Get<TextBox>("textBoxQipdChName").Text = "JOBTEST";
             Get<TextBox>("textBoxQipdProg").Text = "3";
@@ -120,6 +125,7 @@ namespace NorteRex.Tests
         {
             StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
             SelectUnits(TkForm.UnitTab.QMOD, 1);
+            Page("richTextBoxDescription");
             Get<RichTextBox>("richTextBoxDescription").Text = "Job test";
             Click("buttonGetDbgPkg");
             Label label = Get<Label>("labelGetDbgPkg");
@@ -146,7 +152,7 @@ namespace NorteRex.Tests
             StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
             UnitInfo unit = SelectUnits(TkForm.UnitTab.QIPD, 1)[0];
             TextBox cmd = Get<TextBox>("textBoxCmd");
-            Get<TabControl>("tabControlActions").SelectedTab = (TabPage)cmd.Parent;
+            Page("textBoxCmd");
             cmd.Text = ">0NM";
             typeof(TkForm).GetMethod("textBoxCmd_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, new object[] { cmd, new KeyEventArgs(Keys.Enter) });
             TextBox rx = Get<TextBox>("textBoxRx");

@@ -541,8 +541,9 @@ namespace NorteRex
         }
 
         /// <summary>
-        /// A search, lookup or UDP discovery has ended: the unit lists are refilled, and the search
-        /// text goes once neither the LAN sweep nor a serial scan still runs.
+        /// A search, lookup or UDP discovery has ended: the search text goes once neither the LAN
+        /// sweep nor a serial scan still runs, and the unit lists are refilled unless a job holds
+        /// the units (a refill resets the unit boxes of the QMOD pages).
         /// </summary>
         private void UnitSearchFinished()
         {
@@ -550,7 +551,10 @@ namespace NorteRex
             {
                 SetLabelWarnings(SEARCH_IN_PROGRESS, "");
             }
-            FillListView();
+            if (m_enableUnits.Enabled)
+            {
+                FillListView();
+            }
         }
 
         /// <summary>
