@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -132,13 +133,28 @@ namespace NorteRex
                     UnitInfo unit = MakeUnit(addr.ToString(), mac);
                     if (unit != null)
                     {
-                        unit.Index = unitList.Count;
+                        // Index is the unit's row in its tab's list, counted per device type
+                        // and tuner model group, as SerialThreadMgr counts it.
+                        unit.Index = unitList.Count(x => RowGroup(x) == RowGroup(unit));
                         unitList.Add(unit);
                     }
                 }
             }
             m_unitList = unitList;
             return unitList;
+        }
+
+        private static string RowGroup(UnitInfo unit)
+        {
+            if (unit.Device == DeviceType.TUNER && (unit.Model == LormeNia.ATSC_4K || unit.Model == LormeNia.ATSC_MINI))
+            {
+                return unit.Model.ToString();
+            }
+            if (unit.Device == DeviceType.TUNER && (unit.Model == LormeNia.ATSC_SDI_4I || unit.Model == LormeNia.ATSC_SDI_4I_ASI))
+            {
+                return LormeNia.ATSC_SDI_4I.ToString();
+            }
+            return unit.Device.ToString();
         }
 
         /// <summary>
