@@ -13,20 +13,22 @@ namespace NorteRex.Tests
 {
     // The Telnet/TCP jobs against the device stand-in (tests/data/units.conf), started as the form
     // starts them.
-    public class TerminalTests
+    public class TerminalTests : IDisposable
     {
         static readonly IPAddress PcAddr = IPAddress.Parse("10.77.0.1");
         static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
-        static bool s_form;
+        readonly TkForm m_form = new TkForm(null);
 
         // The threads report through TkForm's static controls, which TkForm_Load takes from the form.
-        static void Form()
+        public TerminalTests()
         {
-            if (s_form)
-                return;
-            typeof(TkForm).GetMethod("InitStaticControls", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new TkForm(null), null);
+            typeof(TkForm).GetMethod("InitStaticControls", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, null);
             ConfigTests.SetDir(DirType.QMOD_PACK, Path.Combine(Data, "qmodpack"));
-            s_form = true;
+        }
+
+        public void Dispose()
+        {
+            m_form.Dispose();
         }
 
         // A unit typed in by address with its model, as PingTool makes it when the ARP table has no MAC.
@@ -80,7 +82,6 @@ namespace NorteRex.Tests
         [Fact]
         public void QmodUpdateReachesNewVersion()
         {
-            Form();
             string pack = Path.Combine(Data, "qmodpack");
             File.WriteAllText(Path.Combine(TkDir.GetAppDataDirectory(), TkDir.UPDATE_CONFIG_FILE), "qmodconfig-2.5.7.txt");
             QmodConfiguration config = new QmodConfiguration();
@@ -109,7 +110,6 @@ namespace NorteRex.Tests
         [Fact]
         public void DebugPackageArrivesInTftpFolder()
         {
-            Form();
             string data = TkForm.GetDir(DirType.DATA), file = Path.Combine(data, "debug.txt");
             Directory.CreateDirectory(data);
             File.Delete(file);
@@ -128,7 +128,6 @@ namespace NorteRex.Tests
         [Fact]
         public void CloneFileCreatedArrivesAndSentOneReachesUnit()
         {
-            Form();
             string data = TkForm.GetDir(DirType.DATA), clo = Path.Combine(data, "custom_reset.clo");
             Directory.CreateDirectory(data);
             UnitInfo unit = Unit("10.77.0.11", DeviceType.QMOD);
@@ -156,7 +155,6 @@ namespace NorteRex.Tests
         [Fact]
         public void ChannelMapSentIsReadBack()
         {
-            Form();
             UnitInfo unit = Unit("10.77.0.14", DeviceType.QIPD, LormeNia.QIPD);
             unit.ChannelMap = new QipdChannelMap();
             unit.ChannelMap.Read("udp://@239.001.001.009:1234 :3 :9.1 :KNEW\r\nrtp://@239.001.001.010:5000 :1 :10.2 :KTWO");
@@ -171,7 +169,6 @@ namespace NorteRex.Tests
         [Fact]
         public void AppUpdateOverTcpLeavesNewVersion()
         {
-            Form();
             TkForm.TbBbUpdateLog = new GeneralLog("updatelog-DXL-10.77.0.13.txt");
             TkForm.TbBbUpdateLog.Initialize();
             UnitInfo unit = Unit("10.77.0.13", DeviceType.DXL, LormeNia.DXL);
