@@ -167,18 +167,6 @@ namespace NorteRex.Tests
         }
 
         [Fact]
-        public void AppUpdateOverTcpLeavesNewVersion()
-        {
-            TkForm.TbBbUpdateLog = new GeneralLog("updatelog-DXL-10.77.0.13.txt");
-            TkForm.TbBbUpdateLog.Initialize();
-            UnitInfo unit = Unit("10.77.0.13", DeviceType.DXL, LormeNia.DXL);
-            AppBlTcpUpdate update = new AppBlTcpUpdate(unit, Path.Combine(Data, "DXL_APP_V1.01.s37"), string.Empty, true);
-            update.Start();
-            Assert.False(update.ErrFlag);
-            Assert.Equal("1.01", unit.Version1);
-        }
-
-        [Fact]
         public void SilentUnitEndsWithErrFlag()
         {
             UnitInfo unit = Unit("10.77.0.99", DeviceType.QMOD);

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -35,7 +34,8 @@ namespace NorteRex
 
         /// <summary>
         /// Pass 0 writes the application and pass 1 the bootloader; an empty path skips that pass,
-        /// and a failed or cancelled pass stops the update.
+        /// and a failed or cancelled pass stops the update. The page's status, elapsed time and
+        /// the row's new version are shown as the serial twin shows them.
         /// </summary>
         protected override void DoSequence()
         {
@@ -51,31 +51,37 @@ namespace NorteRex
 
                 Log("Updating " + m_unitInfo.Name + (isApp ? " Application " : " Bootloader ") + path);
                 TkForm.SetUnitColor(m_unitInfo, UnitStatus.RUNNING);
-                TkForm.ClearProgressBar(m_progId);
-                TkForm.SetProgressBarColor(m_progId, Color.Yellow);
-                DoUpdate(path, isApp);
+                AppBlSerialUpdate page = new AppBlSerialUpdate(m_unitInfo, new string[] { m_appPath, m_blPath });
+                page.InitProgressBar(isApp);
+                using (new System.Threading.Timer(page.PrintElapsedTime, null, 1000, 1000))
+                {
+                    DoUpdate(path, isApp);
+                }
                 m_term.CloseClient();
 
                 Match match = Regex.Match(path, VERSION_PATTERN);
                 if (!m_errFlag && !m_cancelFlag)
                 {
+                    ShowResult(page, isApp, true);
                     // The unit restarts with the new image before it answers again.
                     Pause(5000);
                     m_errFlag = !match.Success || !CheckUpdate(isApp, match.Groups[1].Value);
                 }
+                ShowResult(page, isApp, false);
                 if (!m_errFlag && !m_cancelFlag)
-                {
-                    if (isApp)
-                        m_unitInfo.Version1 = match.Groups[1].Value;
-                    else
-                        m_unitInfo.Version2 = match.Groups[1].Value;
-                }
+                    page.SetUnitVersion(isApp);
                 Log(m_cancelFlag ? "Cancelled" : m_errFlag ? "Failed" : "Success");
             }
 
-            TkForm.SetProgressBarColor(m_progId, m_errFlag ? Color.Red : Color.Green);
             TkForm.SetUnitColor(m_unitInfo, m_cancelFlag ? UnitStatus.STOPPED :
                 m_errFlag ? UnitStatus.FAILED : UnitStatus.SUCCESS);
+        }
+
+        private void ShowResult(AppBlSerialUpdate page, bool isApp, bool checking)
+        {
+            page.ErrFlag = m_errFlag;
+            page.CancelFlag = m_cancelFlag;
+            page.FinishProgressBar(isApp, checking);
         }
 
         private void DoUpdate(string path, bool isApp)

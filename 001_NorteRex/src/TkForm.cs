@@ -577,8 +577,8 @@ namespace NorteRex
 
         /// <summary>
         /// Updates one unit. The firmware family comes from the selected unit tab, and the
-        /// app/bootloader choice from either the QIPD or the TC checkboxes. A null unit or a failed
-        /// check returns before any file path is built or any log is opened.
+        /// app/bootloader choice from the TC checkboxes on the TC tab, else the QIPD ones. A null
+        /// unit or a failed check returns before any file path is built or any log is opened.
         /// </summary>
         private void DoAppBlUpdate(UnitInfo uInfo)
         {
@@ -664,10 +664,11 @@ namespace NorteRex
 
 
 
-            // Either tab's checkbox turns on the part. The other tab's checkboxes are expected to
-            // stay unchecked while this one is in use.
-            if (checkBoxQipdApp.Checked || checkBoxTCApp.Checked) appPath = Path.Combine(dir, fwVersion.AppFilename());
-            if (checkBoxQipdBl.Checked || checkBoxTCBl.Checked) blPath = Path.Combine(dir, fwVersion.BootloaderFilename());
+            // The TC tab has its own checkboxes, so only the current family's turn on a part, as
+            // in the bootloader-mode check above.
+            bool isTc = (fwPackDir == DirType.ICC1TC_PACK);
+            if (isTc ? checkBoxTCApp.Checked : checkBoxQipdApp.Checked) appPath = Path.Combine(dir, fwVersion.AppFilename());
+            if (isTc ? checkBoxTCBl.Checked : checkBoxQipdBl.Checked) blPath = Path.Combine(dir, fwVersion.BootloaderFilename());
 
             if (radioBtnSerial.Checked)
             {

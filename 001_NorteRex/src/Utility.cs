@@ -729,6 +729,12 @@ namespace NorteRex
             set { m_cancelFlag = value; }
         }
 
+        public bool ErrFlag
+        {
+            get { return m_errFlag; }
+            set { m_errFlag = value; }
+        }
+
         // Data
         protected String m_rxStr = String.Empty;
         protected String m_txStr = String.Empty;
@@ -1152,7 +1158,7 @@ namespace NorteRex
         /// upon the device type. 
         /// </summary>
         /// <param name="isApp">True if updating the application, otherwise the bootloader.</param>
-        private void InitProgressBar(bool isApp)
+        internal void InitProgressBar(bool isApp)
         {
             TkCtrlId progId = TkCtrlId.PB_DXL_UPDATE;
             if (m_uInfo.Device == DeviceType.QIPD ||
@@ -1194,7 +1200,7 @@ namespace NorteRex
         /// <param name="isApp">True if applcation is being updated, otherwise bootloader.</param>
         /// <param name="checking">True if determining if the update was a success. Will set progress bar 
         /// back to white color.</param>
-        private void FinishProgressBar(bool isApp, bool checking)
+        internal void FinishProgressBar(bool isApp, bool checking)
         {
             TkCtrlId progId = TkCtrlId.PB_DXL_UPDATE;
             if (m_uInfo.Device == DeviceType.QIPD || 
@@ -1252,7 +1258,7 @@ namespace NorteRex
         /// Convenience function to be called on a timer to write out the elapsed time to the main form.
         /// </summary>
         /// <param name="notUsed">Unused parameter.</param>
-        private void PrintElapsedTime(object notUsed)
+        internal void PrintElapsedTime(object notUsed)
         {
             // Seconds are counted one per tick. For example, 125 ticks show "02:05". Minutes are
             // not capped, so 6000 ticks show "100:00".
@@ -1278,7 +1284,7 @@ namespace NorteRex
         /// Convinience method to set the version on the main form. 
         /// </summary>
         /// <param name="isApp">True if the application update was performed, otherwise bootloader.</param>
-        private void SetUnitVersion(bool isApp)
+        internal void SetUnitVersion(bool isApp)
         {
             int index = 0;
             String version = String.Empty;
