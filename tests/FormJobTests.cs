@@ -15,6 +15,7 @@ namespace NorteRex.Tests
     // (30-formunits.sh), the SFTP server and the TFTP service.
     public class FormJobTests : IDisposable
     {
+        static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         private TkForm m_form;
         private System.Windows.Forms.Timer m_guard = new System.Windows.Forms.Timer { Interval = 500 };
         private List<string> m_dialogs = new List<string>();
@@ -45,7 +46,7 @@ namespace NorteRex.Tests
             File.WriteAllText(Path.Combine(appData, "useraddresses.txt"), "127.0.0.21 QMOD-HDMI2\n127.0.0.22 QIP-D\n");
             File.Delete(Path.Combine(appData, TkDir.UPDATE_CONFIG_FILE));
             m_form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR"));
-            m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form).ToList().ForEach(f => { m_dialogs.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
+            m_guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != m_form && !(f is DecFullDlg)).ToList().ForEach(f => { m_dialogs.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
             m_guard.Start();
             m_form.Show();
             Assert.True(Pump(() => Get<Control>("m_enableUnits").Enabled && Get<Button>("buttonRefreshVersions").Enabled, 120));
@@ -87,13 +88,18 @@ namespace NorteRex.Tests
             Get<Button>(button).PerformClick();
         }
 
+        // The second unit is typed in: its row follows the swept one's. Skip, pressed at once,
+        // leaves the first unit's update to its own code, which ends with the unit restored.
         [Fact]
         public void QmodUpdateOfTwoUnitsUpdatesBoth()
         {
-            StartForm(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "qmodpack"));
+            StartForm(Path.Combine(Data, "qmodpack"));
             SelectUnits(TkForm.UnitTab.QMOD, 2);
             Click("buttonStartUpdate");
+            Click("buttonSkipUpdate");
             Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonStartUpdate").Enabled, 1200));
+            Assert.All(Get<ListView>("listViewQmods").Items.Cast<ListViewItem>(), i => Assert.Equal("Success", i.SubItems[2].Text));
+            Assert.DoesNotContain("Restore() not done", Get<TextBox>("textBoxStatus").Text);
             // A new search reads both units again: each now reports the pack's version.
             Click("buttonRefresh");
             Assert.All(SelectUnits(TkForm.UnitTab.QMOD, 2), u => Assert.Equal("2.5.7", u.Version1));
@@ -147,17 +153,98 @@ namespace NorteRex.Tests
         }
 
         [Fact]
-        public void CommandReplyShowsInRx()
+        public void CommandReachesEachCheckedUnit()
         {
             StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
-            UnitInfo unit = SelectUnits(TkForm.UnitTab.QIPD, 1)[0];
+            List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QIPD, 2);
             TextBox cmd = Get<TextBox>("textBoxCmd");
             Page("textBoxCmd");
             cmd.Text = ">0NM";
             typeof(TkForm).GetMethod("textBoxCmd_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, new object[] { cmd, new KeyEventArgs(Keys.Enter) });
             TextBox rx = Get<TextBox>("textBoxRx");
-            Assert.True(Pump(() => rx.Text.Contains(unit.Name), 20));
+            Assert.True(Pump(() => units.All(u => rx.Text.Contains(u.Name)), 20));
             Assert.Contains(">0NM", Get<TextBox>("textBoxTx").Text);
+        }
+
+        // DXL Update over the network (AppBlTcpUpdate), with the pack's application in its folder.
+        [Fact]
+        public void AppUpdateOverTcpShowsStatusAndNewVersion()
+        {
+            string dxlDir = Path.Combine(TkDir.GetDataDirectory(), "Dxl");
+            Directory.CreateDirectory(dxlDir);
+            File.Copy(Path.Combine(Data, "DXL_APP_V1.01.s37"), Path.Combine(dxlDir, "ICE_HE_DXL_V1.01.s37"), true);
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            SelectUnits(TkForm.UnitTab.DXL, 1);
+            Page("checkBoxUpdateApp");
+            Get<CheckBox>("checkBoxUpdateApp").Checked = true;
+            Get<CheckBox>("checkBoxUpdateBl").Checked = false;
+            Click("buttonDxlUpdateStart");
+            Assert.Equal("1.01", Get<ListView>("listViewDxl").Items[0].SubItems[1].Text);
+            Assert.Equal("Updating Head End DXL Application -- Success", Get<Label>("labelDxlUpdateDevice").Text);
+        }
+
+        // Bar QIPD's decoder (1.18) is below the QIP-D full image's base, Lobby QIPD's (1.19) is
+        // not: only Bar QIPD gets the dialog, which downloads the full image, and on OK both
+        // take the pack.
+        [Fact]
+        public void PackUpdateOffersFullImageBelowItsBase()
+        {
+            string pack = Path.Combine(TkDir.GetDataDirectory(), "Qipd"), pointer = Path.Combine(TkDir.GetAppDataDirectory(), TkDir.QIPD_CONFIG_FILE);
+            Directory.CreateDirectory(pack);
+            File.Copy(Path.Combine(Data, "packs", "qipdconfig-2.18.0.txt"), Path.Combine(pack, "qipdconfig-2.18.0.txt"), true);
+            foreach (string part in new[] { "app-2.18", "bl-1.05", "kernel-1.10", "lib-1.02" })
+                File.WriteAllText(Path.Combine(pack, "qipd-" + part + ".pkg"), part.Split('-')[1] + "\n");
+            File.WriteAllText(pointer, "qipdconfig-2.18.0.txt\r\n");
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            List<UnitInfo> units = SelectUnits(TkForm.UnitTab.QIPD, 2);
+            List<string> offered = new List<string>();
+            System.Windows.Forms.Timer user = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+            user.Tick += (s, e) =>
+            {
+                foreach (DecFullDlg dlg in Application.OpenForms.OfType<DecFullDlg>().Where(d => d.Visible).ToList())
+                {
+                    string button = DecFullDlg.LabelDecFullDownload.Text == "" ? "Download" : DecFullDlg.LabelDecFullDownload.Text == "Done" ? "OK" : null;
+                    if (button == "Download")
+                        offered.Add(dlg.Controls[0].Text);
+                    dlg.Controls.OfType<Button>().FirstOrDefault(b => b.Text == button)?.PerformClick();
+                }
+            };
+            try
+            {
+                Click("buttonQipdPackStart");
+            }
+            finally
+            {
+                user.Dispose();
+            }
+            Assert.Equal(new[] { "Bar QIPD, 127.0.0.22 needs a full decoder update first." }, offered);
+            Assert.True(File.Exists(Path.Combine(pack, "HD4IP_Full_V120.bin")));
+            Assert.Equal("qipdconfig-2.18.0.txt\r\n", File.ReadAllText(pointer));
+            Assert.All(units, u => Assert.Contains("2.18", TkForm.SendCmd(u, ">DV3", true, 10)));
+        }
+
+        // A manual the server lists but lacks fails the job with its error; a pack the server
+        // does not list fails with its error and leaves no "Downloading ...".
+        [Fact]
+        public void FailedDownloadsEndWithTheirError()
+        {
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            ListView manuals = Get<ListView>("listViewManuals");
+            Page("buttonManualsDownload");
+            Assert.True(Pump(() => manuals.Items.Count == 3, 30));
+            manuals.Items.Cast<ListViewItem>().ToList().ForEach(i => i.Checked = true);
+            Click("buttonManualsDownload");
+            Label label = Get<Label>("labelManuals");
+            Assert.True(Pump(() => label.Text != "Downloading ..." && m_dialogs.Count == 1, 60));
+            Assert.Equal("Failed", label.Text);
+            Assert.Contains("Could not download /manuals/TOOLBOX/RalsaRa_Guide.pdf", m_dialogs[0]);
+            Assert.True(File.Exists(Path.Combine(TkForm.GetDir(DirType.MANUALS), "QMOD_Manual.pdf")));
+
+            SelectUnits(TkForm.UnitTab.TUNER, 1);
+            Click("buttonDownload");
+            Assert.True(Pump(() => m_dialogs.Count == 2 && Get<Button>("buttonDownload").Enabled, 60));
+            Assert.NotEqual("Downloading ...", Get<Label>("labelFpStatus").Text);
+            m_dialogs.Clear();
         }
     }
 }

@@ -144,7 +144,11 @@ namespace NorteRex
             return unitList;
         }
 
-        private static string RowGroup(UnitInfo unit)
+        /// <summary>
+        /// The units that share a unit tab's list: each device type, the tuner models with a tab
+        /// of their own apart.
+        /// </summary>
+        internal static string RowGroup(UnitInfo unit)
         {
             if (unit.Device == DeviceType.TUNER && (unit.Model == LormeNia.ATSC_4K || unit.Model == LormeNia.ATSC_MINI))
             {

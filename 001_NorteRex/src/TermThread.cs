@@ -86,11 +86,12 @@ namespace NorteRex
 
         /// <summary>
         /// Opens the Linux shell, which greets a new session with its prompt. A failed try does
-        /// not set ErrFlag, so callers can keep trying while a unit restarts.
+        /// not set ErrFlag, so callers can keep trying while a unit restarts. A cancel does not
+        /// cut the tries short: what it does is the job's own choice.
         /// </summary>
         public bool ConnectToDevice(int tries)
         {
-            for (int i = 0; i < tries && !m_cancelFlag; i++)
+            for (int i = 0; i < tries; i++)
             {
                 if (m_term.Connect() && m_term.WaitForString("#", true, 3) != null)
                     return true;

@@ -466,6 +466,9 @@ namespace NorteRex
                         // that the adapter already found is not added a second time.
                         if( unitList.Find( x => x.IpAddress.ToString().CompareTo(uInfo.IpAddress.ToString()) == 0) == null )
                         {
+                            // Its row follows the swept units of its tab, numbered as the sweep
+                            // numbers its own.
+                            uInfo.Index = unitList.Count(x => PingTool.RowGroup(x) == PingTool.RowGroup(uInfo));
                             unitList.Add(uInfo);
                         }
                     }

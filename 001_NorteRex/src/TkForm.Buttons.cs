@@ -134,6 +134,9 @@ namespace NorteRex
             DeleteTempZipFiles();
 
             DownloadInfo dlInfo = m_verInfo.GetDownloadInfo( packType );
+            // The dialog's bar runs until DownloadFinished shows the end.
+            SetLabel( TkCtrlId.LBL_QIPD_DEC_FULL_DOWNLOAD, "Downloading ..." );
+            SetProgressBarStyle( TkCtrlId.PB_QIPD_DEC_FULL, ProgressBarStyle.Marquee );
             // The full pack always uses the public file name and path (Path(false)), whatever the
             // internal-server setting.
             m_sftpMgr.ExecuteDownloadFile( packType, dlInfo.FileName, dlInfo.Path(false) );

@@ -27,6 +27,7 @@ namespace NorteRex
 
         private int m_manualsCount = 0;
         private int m_manualsLeft = 0;
+        private string m_manualsError = string.Empty;
 
         private void SerialThreadFinished(object sender, EventArgs e)
         {
@@ -150,13 +151,24 @@ namespace NorteRex
                     File.Copy(cmdInfo.LocalPath, Path.Combine(GetDir(DirType.MANUALS), cmdInfo.FileName), true);
                     File.Delete(cmdInfo.LocalPath);
                 }
+                else
+                {
+                    m_manualsError = cmdInfo.ErrorMsg;
+                }
                 m_manualsLeft--;
                 SetProgressBar(TkCtrlId.PB_MANUALS, (m_manualsCount - m_manualsLeft) * 100 / m_manualsCount);
                 if (m_manualsLeft == 0)
                 {
-                    SetLabel(TkCtrlId.LBL_MANUALS, "Done");
-                    SetLabelColor(TkCtrlId.LBL_MANUALS, Color.LightGreen);
+                    // A file that failed fails the job, with its error as the other downloads
+                    // show theirs.
+                    bool ok = m_manualsError == string.Empty;
+                    SetLabel(TkCtrlId.LBL_MANUALS, ok ? "Done" : "Failed");
+                    SetLabelColor(TkCtrlId.LBL_MANUALS, ok ? Color.LightGreen : Color.Tomato);
                     EnableAfterJob(ActionTab.MANUALS);
+                    if (!ok)
+                    {
+                        MessageBox.Show(m_manualsError, "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
                 }
             }
             else if (cmdInfo.Cmd == SftpCmd.DOWNLOAD_FILE)
@@ -167,12 +179,14 @@ namespace NorteRex
 
         /// <summary>
         /// A pack is unzipped into its folder, the local versions are read again, and the version
-        /// lists refilled so the new version is offered. The toolbox itself is installed by
-        /// running the downloaded installer, which replaces this program.
+        /// lists refilled so the new version is offered; a full decoder image only goes into its
+        /// folder, and its dialog shows the end. The toolbox itself is installed by running the
+        /// downloaded installer, which replaces this program.
         /// </summary>
         private void DownloadFinished(SftpCmdInfo cmdInfo)
         {
             FwPack packType = cmdInfo.PackType;
+            bool fullPack = (packType == FwPack.QIPD_DEC_FULL || packType == FwPack.ATSC_4K_DEC_FULL);
             if (packType == FwPack.TOOLBOX)
             {
                 CloseWaitDialog();
@@ -180,6 +194,7 @@ namespace NorteRex
             if (cmdInfo.ErrorMsg != string.Empty)
             {
                 MessageBox.Show(cmdInfo.ErrorMsg, "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                SetDownloads(false);
             }
             else if (packType == FwPack.TOOLBOX)
             {
@@ -209,7 +224,7 @@ namespace NorteRex
                     FillComboBoxVersion();
                     SelectComboBoxVersion();
                 }
-                else if (dirType != DirType.TUNER_PACK)
+                else if (dirType != DirType.TUNER_PACK && !fullPack)
                 {
                     if (packType != FwPack.DXL)
                     {
@@ -223,6 +238,14 @@ namespace NorteRex
                     SelectComboBoxVer(dirType);
                 }
                 SetDownloads(false);
+            }
+            if (fullPack)
+            {
+                // ShowDecoderFullDlg gives the controls back when its dialog closes.
+                SetProgressBarStyle(TkCtrlId.PB_QIPD_DEC_FULL, ProgressBarStyle.Blocks);
+                SetProgressBar(TkCtrlId.PB_QIPD_DEC_FULL, cmdInfo.ErrorMsg == string.Empty ? 100 : 0);
+                SetLabel(TkCtrlId.LBL_QIPD_DEC_FULL_DOWNLOAD, cmdInfo.ErrorMsg == string.Empty ? "Done" : "Failed");
+                return;
             }
             // The action page cannot change while a download runs, so the current page is the one
             // its start disabled.
@@ -321,6 +344,7 @@ namespace NorteRex
             SetLabel(TkCtrlId.LBL_MANUALS, "Downloading ...");
             SetLabelColor(TkCtrlId.LBL_MANUALS, Color.Yellow);
             m_manualsCount = m_manualsLeft = listViewManuals.CheckedItems.Count;
+            m_manualsError = string.Empty;
             foreach (ListViewItem item in listViewManuals.CheckedItems)
             {
                 DownloadInfo dlInfo = (DownloadInfo)item.Tag;
@@ -466,9 +490,19 @@ namespace NorteRex
             labelTftpDir.Text = labelQipdUpdateDir.Text;
             m_tftpMgr.Start(m_currentAdapter.IpAddress, labelQipdUpdateDir.Text);
             m_tftpMgr.WriteTftpMsg("TFTP transfer of decoder updates from PC to decoder");
+            // QIP-D and ATSC 4K have a full decoder image, which a decoder below its base needs
+            // first (ShowDecoderFullDlg picks the pack by tab the same way).
+            string fullBase = tabControlUnits.SelectedIndex == (int)UnitTab.QIPD ? VersionInfo.QIPD_DEC_FULL_BASE :
+                tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K ? VersionInfo.ATSC_4K_DEC_FULL_BASE : null;
             foreach (ListViewItem lvi in units)
             {
                 UnitInfo unit = (UnitInfo)lvi.Tag;
+                // Cancel in the full image dialog skips the unit.
+                if (fullBase != null && new TriPartVersion(fullBase).GreaterThan(new TriPartVersion(unit.GetVersion(5))) &&
+                    !ShowDecoderFullDlg(unit))
+                {
+                    continue;
+                }
                 TbBbUpdateLog = new GeneralLog("updatelog-" + unit.ModelName + "-" + unit.IpAddress.ToString() + ".txt");
                 TbBbUpdateLog.Initialize();
                 for (TbDecSegments seg = TbDecSegments.DEC_BL; seg <= TbDecSegments.DEC_APP && !m_updateCancel; seg++)
@@ -494,8 +528,8 @@ namespace NorteRex
         }
 
         /// <summary>
-        /// Enter sends the command to the checked unit; the send thread shows it in TX and the
-        /// reply in RX.
+        /// Enter sends the command to each checked unit; the send threads show it in TX and the
+        /// replies in RX.
         /// </summary>
         private void textBoxCmd_KeyDown(object sender, KeyEventArgs e)
         {
@@ -509,15 +543,18 @@ namespace NorteRex
             {
                 return;
             }
-            UnitInfo unit = (UnitInfo)units[0].Tag;
             string[] args = new string[] { textBoxCmd.Text };
-            if (radioBtnSerial.Checked)
+            foreach (ListViewItem lvi in units)
             {
-                m_serialMgr.Start(SerialSequence.SEND_CMD, unit, args);
-            }
-            else if (m_currentAdapter != null)
-            {
-                m_termMgr.Start(TermSequence.SEND_CMD, m_currentAdapter.IpAddress, unit, args);
+                UnitInfo unit = (UnitInfo)lvi.Tag;
+                if (radioBtnSerial.Checked)
+                {
+                    m_serialMgr.Start(SerialSequence.SEND_CMD, unit, args);
+                }
+                else if (m_currentAdapter != null)
+                {
+                    m_termMgr.Start(TermSequence.SEND_CMD, m_currentAdapter.IpAddress, unit, args);
+                }
             }
         }
 

@@ -34,14 +34,16 @@ def put(path, data):
     else:
         open(path, 'w').write(data)
 put('/fw_pack/version.txt', 'QMOD\n3.2.1|qmod_3.2.1.zip\n3.2.2|qmod_3.2.2.intl.zip\n\n'
-    'QIPD_DEC\n2.1.0|qipd_dec_2.1.0.zip\n')
+    'QIPD_DEC\n2.1.0|qipd_dec_2.1.0.zip\n\nQIPD_DEC_FULL\n1.20|qipd_dec_full_1.20.zip\n')
 put('/fw_pack/QMOD/qmod_3.2.1.zip', {'qmodconfig-3.2.1.txt': 'qmod 3.2.1\n'})
 put('/fw_pack/QMOD/qmod_3.2.2.intl.zip', {'qmodconfig-3.2.2.txt': 'qmod 3.2.2\n'})
 put('/fw_pack/QIPD_DEC/qipd_dec_2.1.0.zip', {'qipdconfig-2.1.0.txt': 'qipd 2.1.0\n',
     'QIP-D_V2.1.0.s37': 'S00600004844521B\n', 'QIP-D_BL_V1.0.5.s37': 'S00600004844521B\n'})
+put('/fw_pack/QIPD_DEC_FULL/qipd_dec_full_1.20.zip', {'HD4IP_Full_V120.bin': 'full 1.20\n'})
 put('/software/version.txt', 'TOOLBOX\n9.9.9|RalsaRa_Setup_9.9.9.exe\n')
 put('/software/TOOLBOX/RalsaRa_Setup_9.9.9.exe', 'installer 9.9.9\n')
-put('/manuals/files.txt', 'QMOD\nQMOD_Manual.pdf\nTOOLBOX\nRalsaRa_PM.pdf\n')
+# RalsaRa_Guide.pdf is listed but missing, as a server may have it.
+put('/manuals/files.txt', 'QMOD\nQMOD_Manual.pdf\nTOOLBOX\nRalsaRa_PM.pdf\nRalsaRa_Guide.pdf\n')
 put('/manuals/QMOD/QMOD_Manual.pdf', '%PDF-1.4\n')
 put('/manuals/TOOLBOX/RalsaRa_PM.pdf', '%PDF-1.4\n')
 END
