@@ -88,21 +88,35 @@ namespace NorteRex.Tests
             Get<Button>(button).PerformClick();
         }
 
-        // The second unit is typed in: its row follows the swept one's. Skip, pressed at once,
-        // leaves the first unit's update to its own code, which ends with the unit restored.
+        // The second unit is typed in: its row follows the swept one's.
         [Fact]
         public void QmodUpdateOfTwoUnitsUpdatesBoth()
         {
             StartForm(Path.Combine(Data, "qmodpack"));
             SelectUnits(TkForm.UnitTab.QMOD, 2);
             Click("buttonStartUpdate");
-            Click("buttonSkipUpdate");
             Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonStartUpdate").Enabled, 1200));
             Assert.All(Get<ListView>("listViewQmods").Items.Cast<ListViewItem>(), i => Assert.Equal("Success", i.SubItems[2].Text));
             Assert.DoesNotContain("Restore() not done", Get<TextBox>("textBoxStatus").Text);
             // A new search reads both units again: each now reports the pack's version.
             Click("buttonRefresh");
             Assert.All(SelectUnits(TkForm.UnitTab.QMOD, 2), u => Assert.Equal("2.5.7", u.Version1));
+        }
+
+        // Skip, pressed as soon as the update has begun, stops it before anything is written.
+        [Fact]
+        public void QmodSkipStopsTheUpdate()
+        {
+            StartForm(Path.Combine(Data, "qmodpack"));
+            string version = SelectUnits(TkForm.UnitTab.QMOD, 1)[0].Version1;
+            Click("buttonStartUpdate");
+            Assert.True(Pump(() => Get<TextBox>("textBoxStatus").Text.Contains("Please be patient"), 30));
+            Click("buttonSkipUpdate");
+            Assert.True(Pump(() => Get<ListViewItem[]>("m_updateArray") == null && Get<Button>("buttonStartUpdate").Enabled, 600));
+            Assert.Equal("Stopped", Get<ListView>("listViewQmods").Items[0].SubItems[2].Text);
+            Click("buttonRefresh");
+            Assert.True(Pump(() => Get<Control>("m_enableUnits").Enabled, 120));
+            Assert.Equal(version, SelectUnits(TkForm.UnitTab.QMOD, 1)[0].Version1);
         }
 
         [Fact]

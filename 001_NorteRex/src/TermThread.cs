@@ -62,9 +62,14 @@ namespace NorteRex
             Start();
         }
 
+        /// <summary>
+        /// A cancel is also an error, so a job that checks only ErrFlag between its steps stops
+        /// there; CancelFlag tells the two apart at its end.
+        /// </summary>
         public void Cancel()
         {
             m_cancelFlag = true;
+            m_errFlag = true;
         }
 
         protected virtual void DoSequence()
@@ -87,7 +92,7 @@ namespace NorteRex
         /// <summary>
         /// Opens the Linux shell, which greets a new session with its prompt. A failed try does
         /// not set ErrFlag, so callers can keep trying while a unit restarts. A cancel does not
-        /// cut the tries short: what it does is the job's own choice.
+        /// cut the tries short; the job reads its ErrFlag after them.
         /// </summary>
         public bool ConnectToDevice(int tries)
         {
