@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -52,6 +54,8 @@ namespace NorteRex.Tests
             map.AddQipdCh(Channel("UDP", "239.1.1.10", "5000", "3", "5-10", "News HD"));
             map.AddQipdCh(Channel("RTP", "239.1.1.2", "5002", "4", "5-2", "Weather"));
             Assert.True(map.WriteToFile());
+            // A line too short to be a channel is passed over.
+            File.AppendAllText(map.FilePath, "u239.1.1.3:5000\r\n");
 
             QipdChannelMap read = new QipdChannelMap();
             read.FilePath = map.FilePath;
@@ -69,8 +73,20 @@ namespace NorteRex.Tests
             File.Delete(Path.Combine(AppData, TkDir.USER_ADDRESSES));
             UserAddresses addresses = new UserAddresses();
             ComboBox combo = new ComboBox();
-            // As buttonAddIp_Click: the dialog's line, then Write.
-            addresses.AddToComboBox(combo, "10.77.0.012 QIP-D");
+            // As buttonAddIp_Click: the dialog's line, then Write. OK before a device is chosen
+            // asks for one.
+            UserAddrDialog dialog = new UserAddrDialog();
+            dialog.Controls["textBoxOaIpAddr"].Text = "10.77.0.012";
+            string asked = "";
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
+            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => { asked += f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f); f.Close(); });
+            MethodInfo ok = typeof(UserAddrDialog).GetMethod("buttonUaOk_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            ok.Invoke(dialog, new object[] { null, EventArgs.Empty });
+            ((ComboBox)dialog.Controls["comboBoxOaDevice"]).SelectedItem = "QIP-D";
+            ok.Invoke(dialog, new object[] { null, EventArgs.Empty });
+            guard.Dispose();
+            Assert.Equal("Please select a device.", asked);
+            addresses.AddToComboBox(combo, dialog.OtherLine);
             addresses.AddToComboBox(combo, "10.77.0.11 ICE-HE-DXL");
             addresses.Write();
 

@@ -155,6 +155,22 @@ namespace NorteRex.Tests
             Assert.True(File.Exists(Path.Combine(package, Path.GetFileName(package) + ".zip")));
         }
 
+        // Create, then Send on the Advanced page: a clone file that an earlier send left in the
+        // data folder is replaced by the one sent.
+        [Fact]
+        public void CloneCreatedOnTheAdvancedPageIsSentBack()
+        {
+            StartForm(Path.Combine(TkDir.GetDataDirectory(), "Qmod"));
+            SelectUnits(TkForm.UnitTab.QMOD, 1);
+            Click("buttonCloneCreate");
+            Label created = Get<Label>("labelCreateClone"), sent = Get<Label>("labelSendClone");
+            Assert.True(Pump(() => created.Text == "Done" && Get<Button>("buttonSendClone").Enabled, 60));
+            File.WriteAllText(Path.Combine(TkForm.GetDir(DirType.DATA), "custom_reset.clo"), "stale\n");
+            Click("buttonSendClone");
+            Assert.True(Pump(() => sent.Text != "Sending ..." && Get<Button>("buttonSendClone").Enabled, 60));
+            Assert.Equal("Done", sent.Text);
+        }
+
         [Fact]
         public void DownloadedPackIsUnzippedAndOffered()
         {

@@ -75,5 +75,37 @@ namespace NorteRex.Tests
             Assert.Null(error);
             Assert.Equal("", dialogs);
         }
+
+        // Without a QMOD folder setting the directories can't be read: the toolbox says so and
+        // closes, and nothing runs on the settings it never read.
+        [Fact]
+        public void StartWithoutItsDirectoriesShowsTheErrorAndCloses()
+        {
+            File.WriteAllText(Path.Combine(TkDir.GetAppDataDirectory(), "directories.txt"), "TUNER " + Path.Combine(TkDir.GetDataDirectory(), "Tuner") + "\n");
+            Exception error = null;
+            ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
+            Application.ThreadException += onError;
+            string dialogs = "";
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 500, Enabled = true };
+            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => !(f is TkForm)).ToList().ForEach(f => { dialogs += f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f); f.Close(); });
+            try
+            {
+                TkForm form = new TkForm(null);
+                form.Show();
+                for (int i = 0; i < 60 && !form.IsDisposed; i++)
+                {
+                    Thread.Sleep(50);
+                    Application.DoEvents();
+                }
+                Assert.True(form.IsDisposed);
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+                guard.Dispose();
+            }
+            Assert.Null(error);
+            Assert.Equal("Error finding directories.", dialogs);
+        }
     }
 }

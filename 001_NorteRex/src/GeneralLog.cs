@@ -26,8 +26,8 @@ namespace NorteRex
         }
 
         /// <summary>
-        /// Same lines as TftpLog: "MM-dd-yyyy HH:mm:ss text", CRLF added only when the text holds
-        /// none; an empty string writes a bare blank line.
+        /// Same lines as TftpLog: "MM-dd-yyyy HH:mm:ss text", CRLF added unless the text ends
+        /// with one; an empty string writes a bare blank line.
         /// </summary>
         public void Add(string addStr)
         {
@@ -39,7 +39,7 @@ namespace NorteRex
                     return;
                 }
                 string logStr = addStr;
-                if (logStr.IndexOf("\r\n") < 0)
+                if (!logStr.EndsWith("\r\n"))
                     logStr += "\r\n";
 
                 sw.Write(string.Format("{0:MM-dd-yyyy HH:mm:ss} ", DateTime.Now));

@@ -123,8 +123,10 @@ namespace NorteRex
                 return false;
 
             // A name that contains ':' keeps only its part before the first ':'. Anything after
-            // the fifth field is ignored.
+            // the fifth field is ignored, and a line with fewer fields is not a channel.
             string[] items = line.Split(new string[] { ":" }, StringSplitOptions.None);
+            if (items.Length < 5)
+                return false;
 
             int itemIndex = 0;
 
@@ -159,8 +161,10 @@ namespace NorteRex
                 }
                 else
                 {
-                    // Try next item
+                    // Try next item; the fields then run one further.
                     itemIndex++;
+                    if (items.Length < 6)
+                        return false;
                     item = items[itemIndex].Trim();
                     item = item.TrimStart(new char[] { '/', '@' });
 

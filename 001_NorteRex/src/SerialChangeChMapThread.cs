@@ -51,8 +51,9 @@ namespace NorteRex
                     else
                     {
                         // An unknown op, or "modify" of a channel not in the map, fails before
-                        // anything is written; the early return leaves the port open.
+                        // anything is written.
                         m_errFlag = true;
+                        ClosePort();
                         return;
                     }
                     WriteLine(m_cmd);
@@ -62,6 +63,7 @@ namespace NorteRex
                     if (string.IsNullOrEmpty(m_response) || m_response.Contains("Fail"))
                     {
                         m_errFlag = true;
+                        ClosePort();
                         return;
                     }
                     else
@@ -89,6 +91,7 @@ namespace NorteRex
                     if (string.IsNullOrEmpty(m_response) || m_response.Contains("Fail"))
                     {
                         m_errFlag = true;
+                        ClosePort();
                         return;
                     }
                     else
@@ -101,11 +104,12 @@ namespace NorteRex
                 WriteLine(m_cmd);
                 System.Threading.Thread.Sleep(50);
                 m_response = ReadExisting();
-                // Writing the map is checked like the other steps. A failure here returns before
-                // ClosePort, although the local map is already changed.
+                // Writing the map is checked like the other steps. A failure here comes after the
+                // local map is already changed.
                 if (string.IsNullOrEmpty(m_response) || m_response.Contains("Fail"))
                 {
                     m_errFlag = true;
+                    ClosePort();
                     return;
                 }
                 ClosePort();

@@ -51,6 +51,10 @@ namespace NorteRex
                         WriteLine(m_cmd);
                         System.Threading.Thread.Sleep(50);
                         m_response = ReadExisting();
+                        if (string.IsNullOrEmpty(m_response) || m_response.Contains("Fail"))
+                        {
+                            m_errFlag = true;
+                        }
 
                         // Integer steps: with 7 channels each step is 12, so the bar reaches 84
                         // and FinishProgressBar jumps it to 100. With more than 90 channels the
@@ -58,11 +62,14 @@ namespace NorteRex
                         int pb = (ch + 1) * (90 / qMap.Count);
                         TkForm.SetProgressBar(TkCtrlId.PB_QIPD_SEND_TO, pb);
                     }
-                    // The reply to ">WC" is not read, so a failed write does not set the error
-                    // flag.
                     m_cmd = ">WC";
                     WriteLine(m_cmd);
                     System.Threading.Thread.Sleep(50);
+                    m_response = ReadExisting();
+                    if (string.IsNullOrEmpty(m_response) || m_response.Contains("Fail"))
+                    {
+                        m_errFlag = true;
+                    }
                 }
 
                 FinishProgressBar();

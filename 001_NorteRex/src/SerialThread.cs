@@ -73,6 +73,7 @@ namespace NorteRex
             {
                 string s = string.Format("SerialThread.Start() error: {0}", e.ToString());
                 m_errFlag = true;
+                ClosePort();
             }
             finally
             {
@@ -190,7 +191,7 @@ namespace NorteRex
             {
                 // The receive buffer is cleared before each send, so ReadExisting returns only
                 // data that arrived after this command.
-                m_rxStr = string.Empty; // not sure about locking here
+                m_rxStr = string.Empty;
             }
             // Units expect a carriage return as the line terminator; m_txStr is kept so the echo
             // can be removed later.
@@ -207,8 +208,10 @@ namespace NorteRex
         {
             try
             {
-                // Appends without taking m_lockObj, so it can overlap with the clear in WriteLine.
-                m_rxStr += m_port.ReadExisting();
+                lock (m_lockObj)
+                {
+                    m_rxStr += m_port.ReadExisting();
+                }
             }
             catch (Exception)
             {

@@ -179,8 +179,8 @@ namespace NorteRex
             if (!m_term.Connect())
             {
                 m_errFlag = true;
-                // On this early return, the listener, the progress bar and the unit color are left
-                // as they are.
+                // On this early return the listener is left to its timeout.
+                FinishProgressBar(false);
                 logTxt = string.Format($"TbDecUpdate.DoSequence(), unable to connect to Telnet for {m_termSeq.ToString()}");
                 TkForm.TbBbUpdateLog.Add(logTxt + "\r\n");
                 return;
@@ -211,7 +211,7 @@ namespace NorteRex
             {
                 rxChr = m_term.InputToString();
 
-                logTxt = string.Format($"<BU update reply, {rxChr}");
+                logTxt = $"<BU update reply, {rxChr}";
                 TkForm.TbBbUpdateLog.Add(logTxt);
 
                 // Splits the reply into a numeric code and the text that follows it. Code 909
@@ -231,7 +231,7 @@ namespace NorteRex
                 // some kind of error happened such that the TFTP transfer was not started
 
                 m_errFlag = true;
-                logTxt = string.Format($"TbDecUpdate.DoSequence(), invalid reply to BU {(rxChr == null ? "null" : rxChr)}");
+                logTxt = $"TbDecUpdate.DoSequence(), invalid reply to BU {(rxChr == null ? "null" : rxChr)}";
                 TkForm.TbBbUpdateLog.Add(logTxt + "\r\n");
 
                 TkForm.AppendTextBox(TkCtrlId.TB_QIPD_STATUS, logTxt + "\r\n");
@@ -318,7 +318,7 @@ namespace NorteRex
 
             foreach (string ss in udpReply)
             {
-                logTxt = string.Format($"Reply received from UDP broadcast, {ss}");
+                logTxt = $"Reply received from UDP broadcast, {ss}";
                 TkForm.TbBbUpdateLog.Add(logTxt);
 
 //                firmware decoder AT1-BL1  172.16.228.29  Core Version 1.2.1                                  0             400              

@@ -636,10 +636,10 @@ namespace NorteRex
                 return new MultiVersion();
             }
 
-            // A candidate replaces the current highest if its first part is greater, or otherwise
-            // if its second part is greater. For example, against {1.2, 3.0}, {1.3, 1.0} wins on
-            // the first part and {1.2, 3.1} wins on the second. On a tie the earlier entry is
-            // kept.
+            // A candidate replaces the current highest if its first part is greater, or with an
+            // equal first part if its second part is greater. For example, against {1.2, 3.0},
+            // {1.3, 1.0} wins on the first part, {1.2, 3.1} wins on the second and {1.1, 4.0}
+            // loses. On a tie the earlier entry is kept.
             MultiVersion highestV = null;
             foreach (MultiVersion mv in versionList)
             {
@@ -660,7 +660,7 @@ namespace NorteRex
                     //Check v-two too
                     TriPartVersion v2TriV = new TriPartVersion(mv.Two);
                     TriPartVersion hv2TriV = new TriPartVersion(highestV.Two);
-                    if(v2TriV.GreaterThan(hv2TriV))
+                    if(v2TriV.GreaterThan(hv2TriV) && !hv1TriV.GreaterThan(v1TriV))
                     {
                         highestV = mv;
                     }

@@ -298,11 +298,9 @@ namespace NorteRex
             SetLabelColor(TkCtrlId.LBL_SEND_CLONE, Color.Yellow);
 
             String dataPath = m_directories.GetDir(DirType.DATA);
-            // The device fetches this fixed name. Any stale copy must be gone before the copy:
-            // File.Copy without overwrite throws if custom_reset.clo already exists. The create
-            // and read paths delete it before they start.
+            // The device fetches this fixed name, so the copy replaces any stale one.
             string destFilePath = Path.Combine(dataPath, "custom_reset.clo");
-            File.Copy(m_sendCloneFilename, destFilePath);
+            File.Copy(m_sendCloneFilename, destFilePath, true);
 
             AdapterInfo adapterInfo = m_lanInfo.FindAdapterInfo(unitInfo);
             if (adapterInfo == null)
@@ -513,8 +511,9 @@ namespace NorteRex
                 File.WriteAllText(configFilePathTarget, configFilename);
                 return true;
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                MessageBox.Show(exc.Message, TkMisc.TOOLBOX_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }
@@ -567,8 +566,9 @@ namespace NorteRex
                         }
                         retVal = true;
                     }
-                    catch (Exception)
+                    catch (Exception exc)
                     {
+                        MessageBox.Show(exc.Message, TkMisc.TOOLBOX_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
             }

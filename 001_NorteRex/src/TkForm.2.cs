@@ -78,7 +78,7 @@ namespace NorteRex
             }
             m_directories = new TkDir();
             // If the directories cannot be read, loading stops here, and none of the later
-            // managers or settings are created.
+            // managers or settings are created; Shown then closes the form.
             if( !m_directories.Read() )
             {
                 MessageBox.Show("Error finding directories.", "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -178,6 +178,11 @@ namespace NorteRex
 
         private void TkForm_Shown(object sender, System.EventArgs e)
         {
+            if (m_internalSettings == null)
+            {
+                Close();
+                return;
+            }
             // The registration dialog comes first, before any serial, UDP, LAN or TFTP work
             // begins.
             if( ! m_internalSettings.NoShowRegister)

@@ -604,8 +604,8 @@ namespace NorteRex
                 return;
             }
 
-            // No unit ping required for USB.
-            if (!m_currentAdapter.IsUsb)
+            // No unit ping required for USB, nor possible without an adapter.
+            if (m_currentAdapter != null && !m_currentAdapter.IsUsb)
             {
                 if (m_userAddresses.PingAddresses() == false)
                 {
@@ -630,8 +630,8 @@ namespace NorteRex
             m_userAddresses.RemoveFromComboBox(comboBoxUserIps);
             m_userAddresses.Write();
 
-            // No unit ping required for USB.
-            if (!m_currentAdapter.IsUsb)
+            // No unit ping required for USB, nor possible without an adapter.
+            if (m_currentAdapter != null && !m_currentAdapter.IsUsb)
             {
                 if (m_userAddresses.PingAddresses() == false)
                 {
@@ -653,6 +653,7 @@ namespace NorteRex
         {
             AboutBox aboutBox = new AboutBox();
             aboutBox.ShowDialog(this);
+            aboutBox.Dispose();
         }
 
 
@@ -748,9 +749,9 @@ namespace NorteRex
                     MessageBox.Show("Could not find RalsaRa Manual: " + pdfFile, "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
-                // swallow ex
+                MessageBox.Show("Could not open RalsaRa Manual: " + exc.Message, "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 

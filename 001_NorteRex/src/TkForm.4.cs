@@ -130,6 +130,10 @@ namespace NorteRex
                 {
                     this.ChangeColumnHeader(listView, 5, IP_ADDR_HEADER);
                 }
+                else if (index == (int)UnitTab.ICC1TC)
+                {
+                    this.ChangeColumnHeader(listView, 5, IP_ADDR_HEADER);
+                }
                 else if (index == (int)UnitTab.ATSC_MINI)
                 {
                     this.ChangeColumnHeader(listView, 4, IP_ADDR_HEADER);

@@ -14,7 +14,7 @@ namespace NorteRex
         /// <summary>
         /// Runs the full decoder update dialog for one unit. It blocks the caller until the dialog
         /// reports Finished and returns true only when the dialog closed with OK. Any exception is
-        /// swallowed, and the result then stays None, so the method returns false.
+        /// shown, and the result then stays None, so the method returns false.
         /// </summary>
         private bool ShowDecoderFullDlg( UnitInfo uInfo )
         {
@@ -86,7 +86,10 @@ namespace NorteRex
                     
                 }
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.ToString(), TkMisc.TOOLBOX_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             finally
             {
                 // Re-enable in finally so the form stays usable even when the dialog throws.

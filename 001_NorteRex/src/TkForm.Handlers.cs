@@ -93,7 +93,7 @@ namespace NorteRex
                     CloneFinished(TkCtrlId.LBL_CREATE_CLONE, File.Exists(m_sendCloneFilename));
                     break;
                 case TermSequence.SEND_CLONE_FILE:
-                    // The served copy goes, so the next send can copy its file in again.
+                    // The served copy goes once the unit has taken it.
                     File.Delete(cloneFile);
                     CloneFinished(TkCtrlId.LBL_SEND_CLONE, !result.ErrFlag);
                     break;

@@ -596,7 +596,7 @@ namespace NorteRex
                 else
                     m_termMgr.Start(TermSequence.CHANGE_CH_MAP, m_currentAdapter.IpAddress, unit, parms);
             }
-            else if (radioBtnQipdFile.Checked && comboBoxQipdChMap.Items.Count > 0)
+            else if (radioBtnQipdFile.Checked)
             {
                 if (m_qipdFileChMap != null && !string.IsNullOrEmpty(m_qipdFileChMap.FilePath) && File.Exists(m_qipdFileChMap.FilePath))
                 {

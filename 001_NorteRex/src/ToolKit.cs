@@ -78,9 +78,14 @@ namespace NorteRex
             }
             catch (Exception e)
             {
-                // Writes through the log assigned via TkEventLog.
-                m_eventLog.WriteEntry(String.Format("CrToolbox.Main() error: {0}", e.ToString()),
-                    EventLogEntryType.Error);               //log error
+                // Writes through the log assigned via TkEventLog; before the form has assigned
+                // it, the error is shown instead.
+                if (m_eventLog != null)
+                    m_eventLog.WriteEntry(String.Format("CrToolbox.Main() error: {0}", e.ToString()),
+                        EventLogEntryType.Error);               //log error
+                else
+                    MessageBox.Show(String.Format("CrToolbox.Main() error: {0}", e.ToString()), "CR Toolbox",
+                        MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
@@ -162,8 +167,9 @@ namespace NorteRex
         /// <param name="e">The exception information</param>
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            m_eventLog.WriteEntry(String.Format("CrToolbox.Main() CD error: {0}", e.ToString()),
-                EventLogEntryType.Error);
+            if (m_eventLog != null)
+                m_eventLog.WriteEntry(String.Format("CrToolbox.Main() CD error: {0}", e.ExceptionObject),
+                    EventLogEntryType.Error);
         }
 
         /// <summary>
@@ -173,8 +179,9 @@ namespace NorteRex
         /// <param name="e">The exception information</param>
         private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-            m_eventLog.WriteEntry(String.Format("CrToolbox.Main() AP error: {0}", e.ToString()),
-                EventLogEntryType.Error);
+            if (m_eventLog != null)
+                m_eventLog.WriteEntry(String.Format("CrToolbox.Main() AP error: {0}", e.Exception),
+                    EventLogEntryType.Error);
         }
     }
 }

@@ -270,15 +270,14 @@ namespace NorteRex
             			if(selectMat.Success)
             			{
             				nCurrSize = int.Parse(selectMat.Value);
-            				// "du" reports 1 KiB blocks, scaled here by 1023 rather than 1024.
-            				// Example: a 10,240,000-byte file is done at 10,010 blocks, since
-            				// 10,010 × 1023 = 10,240,230, which is at least 10,240,000. The exact
-            				// byte count is checked afterwards with "ls -l".
-            				if(100.0f * (nCurrSize * 1023.0f / dwSize) >= 100.0f)
+            				// "du" reports 1 KiB blocks. Example: a 10,240,000-byte file is done
+            				// at 10,000 blocks, since 10,000 × 1024 = 10,240,000. The exact byte
+            				// count is checked afterwards with "ls -l".
+            				if(100.0f * (nCurrSize * 1024.0f / dwSize) >= 100.0f)
             				{
             					done = false;
             				}
-            				sizeStr = "UBI file size " + ((int)(nCurrSize * 1023.0f)).ToString();
+            				sizeStr = "UBI file size " + ((int)(nCurrSize * 1024.0f)).ToString();
             				m_updateLog.Add("UbiSegment.TftpFiles(), " + sizeStr);
             			}
             			else

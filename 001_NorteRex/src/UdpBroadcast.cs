@@ -134,7 +134,7 @@ namespace NorteRex
                     byte[] bytes = m_udpListener.Receive(ref remoteEP);
                     string reply = Encoding.ASCII.GetString(bytes);
 
-                    string txt = string.Format($"     RECEIVED {remoteEP.Address.ToString()}, REPLY {reply}");
+                    string txt = $"     RECEIVED {remoteEP.Address.ToString()}, REPLY {reply}";
 
                     if (!string.IsNullOrEmpty(reply))
                     {
@@ -286,17 +286,18 @@ namespace NorteRex
                                 // <us> 00:90:DF:00:80:01|192.168.1.10|10980|QMD1000|2.0.0.78.0.0.0|
                                 // >us 00-90-DF-00-80-02|10.120.54.99|QMD1000|2.1.0.4|0|
 
-                                validateReply = validateReply.Trim();
+                                // The closing '|' is dropped, so a reply splits into its five
+                                // fields.
+                                validateReply = validateReply.Trim().TrimEnd('|');
 
                                 string[] arr = validateReply.Split(new string[] { "|" }, StringSplitOptions.None);
 
                                 // Only replies with exactly five '|' separated fields are used.
-                                // Replies that end with '|' split into an extra empty field and
-                                // are rejected by this check.
                                 if (arr.Length != 5)
                                     continue;
 
-                                string mac = arr[0].ToUpper();
+                                // The MAC follows the reply tag, e.g. "<us> ".
+                                string mac = arr[0].Substring(arr[0].LastIndexOf(' ') + 1).ToUpper();
                                 // The MAC is upper-cased with '-' separators because
                                 // PhysicalAddress.Parse rejects ':' here; for example
                                 // "00:90:df:00:80:02" becomes "00-90-DF-00-80-02".

@@ -132,7 +132,7 @@ namespace NorteRex
                     byte[] bytes = m_udpListener.Receive(ref remoteEP);
                     string reply = Encoding.ASCII.GetString(bytes);
 
-                    string txt = string.Format($"UdpListener, RECEIVED {remoteEP.Address.ToString()}, REPLY {reply}");
+                    string txt = $"UdpListener, RECEIVED {remoteEP.Address.ToString()}, REPLY {reply}";
 
                     if (!string.IsNullOrEmpty(reply))
                     {

@@ -415,13 +415,18 @@ namespace NorteRex
 				bool tempCancelFlag = m_cancelFlag;
 				// The error and cancel flags are cleared around the reboot because Reboot exits
 				// early while m_errFlag is set. The caller's flags are put back afterwards so the
-				// overall result still reads as a failure or cancel.
+				// overall result still reads as a failure or cancel. A failed restore or reboot
+				// reads as a failure too.
 				if (RestoreUbootVars())
 				{
 					m_errFlag = false; m_cancelFlag = false;
 					Reboot();
-					m_errFlag = tempErrFlag;
+					m_errFlag = tempErrFlag || m_errFlag;
 					m_cancelFlag = tempCancelFlag;
+				}
+				else
+				{
+					m_errFlag = true;
 				}
 			}
 			else

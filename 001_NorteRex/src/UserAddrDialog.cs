@@ -70,6 +70,12 @@ namespace NorteRex
                 return;
             }
 
+            if (comboBoxOaDevice.SelectedItem == null)
+            {
+                MessageBox.Show("Please select a device.", "RalsaRa", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             string device = comboBoxOaDevice.SelectedItem.ToString();
             // Same "address model" form that ParseOtherLine splits at the first space.
             m_otherLine = ipAddr + " " + device;

@@ -7,7 +7,11 @@ namespace NorteRex
       protected string m_logPath = String.Empty;
       public TftpLog()
       {
-         m_logPath = @"C:\Program Files (x86)\Exemplar Devices\Toolbox\tftplog.txt";
+         // As Tftpd32Service.OnStart finds the program folder: the x86 one, else Program Files.
+         string progDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+         if (String.IsNullOrEmpty(progDir))
+            progDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+         m_logPath = System.IO.Path.Combine(progDir, @"Exemplar Devices\Toolbox\tftplog.txt");
       }
 
       public void Add(string addStr)
@@ -21,8 +25,8 @@ namespace NorteRex
                return;
             }
             string logStr = addStr;
-            // A newline is added only if the text holds no CRLF anywhere.
-            if(logStr.IndexOf("\r\n")<0)
+            // A newline is added unless the text ends with one.
+            if(!logStr.EndsWith("\r\n"))
                logStr += "\r\n";
             
             string timestamp = string.Format("{0:MM-dd-yyyy HH:mm:ss} ", DateTime.Now);
