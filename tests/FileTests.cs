@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -77,15 +76,10 @@ namespace NorteRex.Tests
             // asks for one.
             UserAddrDialog dialog = new UserAddrDialog();
             dialog.Controls["textBoxOaIpAddr"].Text = "10.77.0.012";
-            string asked = "";
-            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
-            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => { asked += f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f); f.Close(); });
             MethodInfo ok = typeof(UserAddrDialog).GetMethod("buttonUaOk_Click", BindingFlags.NonPublic | BindingFlags.Instance);
-            ok.Invoke(dialog, new object[] { null, EventArgs.Empty });
+            Assert.Equal("RalsaRa: Please select a device.", FormTests.WithDialogsClosed(() => ok.Invoke(dialog, new object[] { null, EventArgs.Empty })));
             ((ComboBox)dialog.Controls["comboBoxOaDevice"]).SelectedItem = "QIP-D";
             ok.Invoke(dialog, new object[] { null, EventArgs.Empty });
-            guard.Dispose();
-            Assert.Equal("Please select a device.", asked);
             addresses.AddToComboBox(combo, dialog.OtherLine);
             addresses.AddToComboBox(combo, "10.77.0.11 ICE-HE-DXL");
             addresses.Write();

@@ -32,14 +32,7 @@ namespace NorteRex.Tests
                 "DXL Update,Serial,Command,Manuals,App/BL Update", "Pack Update,App/BL Update,Channel Map,Serial,Command,Manuals",
                 "Pack Update,App/BL Update,Channel Map,Serial,Command,Manuals", "TC Update,Serial,Command,Manuals", "Manuals",
                 "Server,Recommended" };
-            Exception error = null;
-            ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
-            Application.ThreadException += onError;
-            // A message box would wait for a click: it is closed and its text kept.
-            string dialogs = "";
-            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 1000, Enabled = true };
-            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => !(f is TkForm)).ToList().ForEach(f => { dialogs += f.Text; f.Close(); });
-            try
+            Assert.Equal("", WithDialogsClosed(() =>
             {
                 using (TkForm form = new TkForm(ServiceController.GetServices().FirstOrDefault(x => x.ServiceName == "Tftpd32_CR")))
                 {
@@ -66,14 +59,7 @@ namespace NorteRex.Tests
                     form.Close();
                     UdpThreadMgr.ThreadFinished = null;     // Shown hooked it for the process's life
                 }
-            }
-            finally
-            {
-                Application.ThreadException -= onError;
-                guard.Dispose();
-            }
-            Assert.Null(error);
-            Assert.Equal("", dialogs);
+            }));
         }
 
         // Without a QMOD folder setting the directories can't be read: the toolbox says so and
@@ -82,13 +68,7 @@ namespace NorteRex.Tests
         public void StartWithoutItsDirectoriesShowsTheErrorAndCloses()
         {
             File.WriteAllText(Path.Combine(TkDir.GetAppDataDirectory(), "directories.txt"), "TUNER " + Path.Combine(TkDir.GetDataDirectory(), "Tuner") + "\n");
-            Exception error = null;
-            ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
-            Application.ThreadException += onError;
-            string dialogs = "";
-            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 500, Enabled = true };
-            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => !(f is TkForm)).ToList().ForEach(f => { dialogs += f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f); f.Close(); });
-            try
+            Assert.Equal("RalsaRa: Error finding directories.", WithDialogsClosed(() =>
             {
                 TkForm form = new TkForm(null);
                 form.Show();
@@ -98,6 +78,22 @@ namespace NorteRex.Tests
                     Application.DoEvents();
                 }
                 Assert.True(form.IsDisposed);
+            }));
+        }
+
+        // Runs body while message boxes, which would wait for a click, are closed and their
+        // caption and text kept; an exception that reaches the message loop fails the test.
+        internal static string WithDialogsClosed(Action body)
+        {
+            Exception error = null;
+            ThreadExceptionEventHandler onError = (s, e) => error = e.Exception;
+            Application.ThreadException += onError;
+            string dialogs = "";
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 500, Enabled = true };
+            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => !(f is TkForm)).ToList().ForEach(f => { dialogs += f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f); f.Close(); });
+            try
+            {
+                body();
             }
             finally
             {
@@ -105,7 +101,7 @@ namespace NorteRex.Tests
                 guard.Dispose();
             }
             Assert.Null(error);
-            Assert.Equal("Error finding directories.", dialogs);
+            return dialogs;
         }
     }
 }

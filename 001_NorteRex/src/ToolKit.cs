@@ -80,12 +80,11 @@ namespace NorteRex
             {
                 // Writes through the log assigned via TkEventLog; before the form has assigned
                 // it, the error is shown instead.
+                string error = String.Format("CrToolbox.Main() error: {0}", e.ToString());
                 if (m_eventLog != null)
-                    m_eventLog.WriteEntry(String.Format("CrToolbox.Main() error: {0}", e.ToString()),
-                        EventLogEntryType.Error);               //log error
+                    m_eventLog.WriteEntry(error, EventLogEntryType.Error);               //log error
                 else
-                    MessageBox.Show(String.Format("CrToolbox.Main() error: {0}", e.ToString()), "CR Toolbox",
-                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(error, "CR Toolbox", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
