@@ -16,7 +16,7 @@ app=/usr/share/CR/Toolbox data="/CR Data/Toolbox"
 mkdir -p $app "$data/Qmod" "$data/Tuner"
 printf 'QMOD %s\nTUNER %s\n' "$data/Qmod" "$data/Tuner" > $app/directories.txt
 printf 'INTERNAL off\nREGISTERNOSHOW on\n' > $app/internal.txt
-exe=001_NorteRex/bin/Debug/net48/CrToolbox.exe
+exe=CrToolbox/bin/Debug/net48/CrToolbox.exe
 if [ -n "$DISPLAY" ]; then
     ip netns exec $NS mono $exe
 else
