@@ -104,7 +104,7 @@ namespace NorteRex
                         case SerialSequence.CHANGE_CH_MAP:
                         {
                             // Expected args: mode, address, port, program, channel, name, then the
-                            // Ethernet port.
+                            // operation (add, modify or delete).
                             if (args == null || args.Length != 7)
                                 return false;
 
@@ -115,8 +115,8 @@ namespace NorteRex
                             qCh.Program = args[3];
                             qCh.Channel = args[4];
                             qCh.ChName = args[5];
-                            string ethPort = args[6];
-                            serialTh = new SerialChangeChMapThread(unitInfo, qCh, ethPort);
+                            string op = args[6];
+                            serialTh = new SerialChangeChMapThread(unitInfo, qCh, op);
                             break;
                         }
                     }

@@ -493,14 +493,14 @@ namespace NorteRex
             }
 
             // conservative estimate of megabytes per second
-            double awkAmt = 0.06;
+            double mbPerSec = 0.06;
             if (File.Exists(filepath))
             {
-                double upgradeMb = (double)(new FileInfo(filepath).Length / 1000000.0);  // size in megabytes
+                double upgradeMb = new FileInfo(filepath).Length / 1000000.0;  // size in megabytes
                 // A file smaller than one byte's worth gives an upgradeTime of 0, and 148.0/0 is
                 // infinity, which casts to an undefined int; the guard below catches only a 0
                 // result.
-                int upgradeTime = (int)Math.Ceiling(upgradeMb / awkAmt);    // number of secs
+                int upgradeTime = (int)Math.Ceiling(upgradeMb / mbPerSec);    // number of secs
 
                 m_progressAmt = (int)Math.Ceiling(148.0 / upgradeTime);
                 if(m_progressAmt == 0)

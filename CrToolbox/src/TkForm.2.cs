@@ -45,7 +45,7 @@ namespace NorteRex
             // Holds all 15 action tabs so SetActionTabPages can add and remove them from
             // tabControlActions later. The count must match the designer's tab pages, or the index
             // reads fail.
-            m_tabPages = new Control[15];
+            m_tabPages = new Control[(int)ActionTab.MAX];
             m_tabPages[0] = tabControlActions.Controls[0];
             m_tabPages[1] = tabControlActions.Controls[1];
             m_tabPages[2] = tabControlActions.Controls[2];

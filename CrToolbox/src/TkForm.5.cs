@@ -880,7 +880,7 @@ namespace NorteRex
             {
                 case DeviceType.QMOD:
                     listView = m_listViewQmods;
-                    col = 2;
+                    col = (int)DevStatusIndex.STATUS;
                     break;
 
                 case DeviceType.TUNER:

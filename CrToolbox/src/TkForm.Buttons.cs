@@ -21,7 +21,7 @@ namespace NorteRex
             // Only two full-pack types exist here: tab 1 selects the 4K decoder and every other
             // tab falls back to QIPD.
             FwPack packType = FwPack.QIPD_DEC_FULL;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC_FULL;
             }
@@ -127,7 +127,7 @@ namespace NorteRex
             // The tab-to-pack mapping must match ShowDecoderFullDlg so that the download fetches
             // the pack the dialog was opened for.
             FwPack packType = FwPack.QIPD_DEC_FULL;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC_FULL;
             }            
@@ -176,23 +176,23 @@ namespace NorteRex
         private void buttonQipdUpdateFolder_Click( object sender, EventArgs e )
         {
             FwPack packType = FwPack.QIPD_DEC;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC;
             }
-            else if( tabControlUnits.SelectedIndex == 2 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I )
             {
                 packType = FwPack.ATSC_SDI_4I;
             }
-            else if( tabControlUnits.SelectedIndex == 7 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I )
             {
                 packType = FwPack.IP_SDI_4I;
             }
-            else if ( tabControlUnits.SelectedIndex == 8 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC )
             {
                 packType = FwPack.ICC1TC;
             }
-            else if ( tabControlUnits.SelectedIndex == 3 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI )
             {
                 packType = FwPack.ATSC_MINI;
             }
@@ -200,23 +200,23 @@ namespace NorteRex
             // The tab-to-directory mapping must stay in step with the pack mapping above; the two
             // chains use the same tab indexes in the same order.
             DirType dirType = DirType.QIPD_PACK;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 dirType = DirType.ATSC_4K_PACK;
             }
-            else if( tabControlUnits.SelectedIndex == 2 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I )
             {
                 dirType = DirType.ATSC_SDI_4I_PACK;
             }
-            else if( tabControlUnits.SelectedIndex == 7 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I )
             {
                 dirType = DirType.IP_SDI_4I_PACK;
             }
-            else if ( tabControlUnits.SelectedIndex == 8 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC )
             {
                 dirType = DirType.ICC1TC_PACK;
             }
-            else if ( tabControlUnits.SelectedIndex == 3 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI )
             {
                 dirType = DirType.ATSC_MINI_PACK;
             }
@@ -290,23 +290,23 @@ namespace NorteRex
             DeleteTempZipFiles();
 
             FwPack packType = FwPack.QIPD_DEC;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC;
             }
-            else if( tabControlUnits.SelectedIndex == 2 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I )
             {
                 packType = FwPack.ATSC_SDI_4I;
             }
-            else if( tabControlUnits.SelectedIndex == 7 )
+            else if( tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I )
             {
                 packType = FwPack.IP_SDI_4I;
             }
-            else if ( tabControlUnits.SelectedIndex == 8 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC )
             {
                 packType = FwPack.ICC1TC;
             }
-            else if ( tabControlUnits.SelectedIndex == 3 )
+            else if ( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI )
             {
                 packType = FwPack.ATSC_MINI;
             }
@@ -360,23 +360,23 @@ namespace NorteRex
         private void comboBoxQipdPack_SelectionChangeCommitted( object sender, EventArgs e )
         {
             FwPack packType = FwPack.QIPD_DEC;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC;
             }
-            if( tabControlUnits.SelectedIndex == 2 )
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I )
             {
                 packType = FwPack.ATSC_SDI_4I;
             }
-            if( tabControlUnits.SelectedIndex == 7 )
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I )
             {
                 packType = FwPack.IP_SDI_4I;
             }
-            if ( tabControlUnits.SelectedIndex == 8 )
+            if ( tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC )
             {
                 packType = FwPack.ICC1TC;
             }
-            if ( tabControlUnits.SelectedIndex == 3)
+            if ( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 packType = FwPack.ATSC_MINI;
             }
@@ -396,23 +396,23 @@ namespace NorteRex
         private void comboBoxQipdPack_MouseDown( object sender, MouseEventArgs e )
         {
             FwPack packType = FwPack.QIPD_DEC;
-            if( tabControlUnits.SelectedIndex == 1 )    // 4K decoder
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K )    // 4K decoder
             {
                 packType = FwPack.ATSC_4K_DEC;
             }
-            if( tabControlUnits.SelectedIndex == 2 )
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I )
             {
                 packType = FwPack.ATSC_SDI_4I;
             }
-            if( tabControlUnits.SelectedIndex == 7 )
+            if( tabControlUnits.SelectedIndex == (int)UnitTab.IP_SDI_4I )
             {
                 packType = FwPack.IP_SDI_4I;
             }
-            if ( tabControlUnits.SelectedIndex == 8 )
+            if ( tabControlUnits.SelectedIndex == (int)UnitTab.ICC1TC )
             {
                 packType = FwPack.ICC1TC;
             }
-            if ( tabControlUnits.SelectedIndex == 3)
+            if ( tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_MINI)
             {
                 packType = FwPack.ATSC_MINI;
             }
@@ -920,44 +920,44 @@ namespace NorteRex
         private void EnableCurrentActionTab( bool enabled )
         {
             TabPage tabPage = tabControlActions.SelectedTab;
-            if( tabPage == m_tabPages[0] )
+            if( tabPage == m_tabPages[(int)ActionTab.QMOD_UPDATE] )
             {
                 EnableActionTab( ActionTab.QMOD_UPDATE, enabled );
 
             }
-            else if( tabPage == m_tabPages[2] )
+            else if( tabPage == m_tabPages[(int)ActionTab.QMOD_DEBUG] )
             {
                 EnableActionTab( ActionTab.QMOD_DEBUG, enabled );
             }
-            else if( tabPage == m_tabPages[3] )
+            else if( tabPage == m_tabPages[(int)ActionTab.QMOD_ADVANCED] )
             {
                 EnableActionTab( ActionTab.QMOD_ADVANCED, enabled );
             }
-            else if( tabPage == m_tabPages[4] )
+            else if( tabPage == m_tabPages[(int)ActionTab.TUNER_FW_PACK] )
             {
                 EnableActionTab( ActionTab.TUNER_FW_PACK, enabled );
             }
-            else if( tabPage == m_tabPages[5] )
+            else if( tabPage == m_tabPages[(int)ActionTab.DXL_UPDATE] )
             {
                 EnableActionTab( ActionTab.DXL_UPDATE, enabled );
             }
-            else if( tabPage == m_tabPages[10] )
+            else if( tabPage == m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE] )
             {
                 EnableActionTab( ActionTab.TB_DEC_ADV_UPDATE, enabled );
             }
-            else if( tabPage == m_tabPages[12] )
+            else if( tabPage == m_tabPages[(int)ActionTab.TB_DEC_UPDATE] )
             {
                 EnableActionTab( ActionTab.TB_DEC_UPDATE, enabled );
             }
-            else if(tabPage == m_tabPages[13] )
+            else if(tabPage == m_tabPages[(int)ActionTab.TC_UPDATE] )
             {
                 EnableActionTab( ActionTab.TC_UPDATE, enabled );
             }
-            else if( tabPage == m_tabPages[11] )
+            else if( tabPage == m_tabPages[(int)ActionTab.QIPD_CH_MAP] )
             {
                 EnableActionTab( ActionTab.QIPD_CH_MAP, enabled );
             }
-            else if( tabPage == m_tabPages[6] )
+            else if( tabPage == m_tabPages[(int)ActionTab.ADV_SERIAL] )
             {
                 EnableActionTab( ActionTab.ADV_SERIAL, enabled );
             }            

@@ -78,7 +78,7 @@ namespace NorteRex
             {
                 listView = listViewQmods;
                 // Column 2 holds the per-device status text that this clears.
-                index = 2;
+                index = (int)DevStatusIndex.STATUS;
                 foreach (ListViewItem item in listView.Items)
                 {
                     item.SubItems[index].Text = "";

@@ -77,11 +77,11 @@ namespace NorteRex
                 // An empty saved version skips the lookup. That, or a version no longer found in
                 // the list, falls back to the last item. An empty list gives index -1, which
                 // clears the selection.
-                string selectVershion = i == 0 ? file.AppVersion : file.BlVersion;
+                string selectVersion = i == 0 ? file.AppVersion : file.BlVersion;
                 int index = -1;
-                if (selectVershion != string.Empty)
+                if (selectVersion != string.Empty)
                 {
-                    index = cb.Items.IndexOf(selectVershion);
+                    index = cb.Items.IndexOf(selectVersion);
                 }
                 if (index == -1 && cb.Items.Count > 0)
                 {

@@ -222,14 +222,14 @@ namespace NorteRex
 
 			float nCurrSize = 0; 
 			float nPrevSize = 0;
-			bool done = true;
+			bool transferring = true;
 			int digitCt = 0;
             int staleTime = 0;
 			int checkCt = 0;
 			string sizeStr = string.Format("size of file {0}", dwSize);
             m_updateLog.Add("UbiSegment.TftpFiles(), Transferring UBI image file, " + sizeStr);
 
-            while(done)
+            while(transferring)
             {
             	if(m_updateTh.ErrFlag)
             	{
@@ -275,7 +275,7 @@ namespace NorteRex
             				// count is checked afterwards with "ls -l".
             				if(100.0f * (nCurrSize * 1024.0f / dwSize) >= 100.0f)
             				{
-            					done = false;
+            					transferring = false;
             				}
             				sizeStr = "UBI file size " + ((int)(nCurrSize * 1024.0f)).ToString();
             				m_updateLog.Add("UbiSegment.TftpFiles(), " + sizeStr);
@@ -294,7 +294,7 @@ namespace NorteRex
 
             		// Four unchanged sizes in a row while still incomplete, each 5 s apart, count
             		// as a stalled transfer.
-            		if(done && nPrevSize == nCurrSize)
+            		if(transferring && nPrevSize == nCurrSize)
             		{
             			digitCt++;
             			if (digitCt > 3)

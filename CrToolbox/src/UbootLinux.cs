@@ -74,9 +74,9 @@ namespace NorteRex
 			{
 				// When there is no "v", IndexOf returns -1 and Substring(0) parses the whole
 				// string.
-				int slashIdx = TkForm.QmodConfig.VersionUbiFS.IndexOf("v");
+				int vIdx = TkForm.QmodConfig.VersionUbiFS.IndexOf("v");
 				TriPartVersion qmodAppVersion =
-					new TriPartVersion(TkForm.QmodConfig.VersionUbiFS.Substring(slashIdx + 1));
+					new TriPartVersion(TkForm.QmodConfig.VersionUbiFS.Substring(vIdx + 1));
 				TriPartVersion appVersionReqd =
 					new TriPartVersion("2.5.6");
 				if(appVersionReqd.GreaterThan(qmodAppVersion))
@@ -317,9 +317,9 @@ namespace NorteRex
 			// UbootSegment.UpdateNeeded stored.
 			if(UbootSegment.EncoderModel == "g")
 			{
-				int slashIdx = TkForm.QmodConfig.VersionUbiFS.IndexOf("v");
+				int vIdx = TkForm.QmodConfig.VersionUbiFS.IndexOf("v");
 				TriPartVersion qmodAppVersion =
-					new TriPartVersion(TkForm.QmodConfig.VersionUbiFS.Substring(slashIdx + 1));
+					new TriPartVersion(TkForm.QmodConfig.VersionUbiFS.Substring(vIdx + 1));
 				TriPartVersion appVersionReqd =
 					new TriPartVersion("2.5.6");
 				if(appVersionReqd.GreaterThan(qmodAppVersion))

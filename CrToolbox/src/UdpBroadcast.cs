@@ -56,15 +56,15 @@ namespace NorteRex
             // sequence leaves m_udpInfo null, and Start would then throw.
             if (seq == UdpSequence.GET_QIPD_INFO)
             {
-                m_udpInfo = new UdpInfo(seq, 31934, 31933, ">US\r\n");
+                m_udpInfo = new UdpInfo(seq, UdpThreadMgr.QIPD_THEIR_PORT, UdpThreadMgr.QIPD_OUR_PORT, UdpThreadMgr.QIPD_BC_CMD);
             }
             else if (seq == UdpSequence.GET_DX_INFO)
             {
-                m_udpInfo = new UdpInfo(seq, 2728, 2729, "#SignStream Server Request#");
+                m_udpInfo = new UdpInfo(seq, UdpThreadMgr.DX_THEIR_PORT, UdpThreadMgr.DX_OUR_PORT, UdpThreadMgr.DX_BC_CMD);
             }
             else if (seq == UdpSequence.GET_QMOD_INFO)
             {
-                m_udpInfo = new UdpInfo(seq, 30127, 30128, ">us\n");
+                m_udpInfo = new UdpInfo(seq, UdpThreadMgr.QMOD_THEIR_PORT, UdpThreadMgr.QMOD_OUR_PORT, UdpThreadMgr.QMOD_BC_CMD);
             }
 
             m_timerUdpBc = new System.Windows.Forms.Timer();
@@ -149,7 +149,7 @@ namespace NorteRex
                                 // Only the exact server reply is kept, prefixed with the sender's
                                 // address, because GetUnitInfo reads the address back from the
                                 // text before the first space.
-                                if (reply == "#SignStream Server#")
+                                if (reply == UdpThreadMgr.DX_BC_RESPONSE)
                                     m_replyList.Add(remoteEP.Address.ToString() + " " + reply);
                             }
                             else if (m_udpInfo.Sequence == UdpSequence.GET_QMOD_INFO)

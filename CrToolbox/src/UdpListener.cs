@@ -49,11 +49,11 @@ namespace NorteRex
             // can listen at a time. An unlisted sequence leaves m_udpInfo null.
             if (seq == UdpSequence.GET_QIPD_BU_RESPONSE)
             {
-                m_udpInfo = new UdpInfo(seq, 31934, 31933, "");
+                m_udpInfo = new UdpInfo(seq, UdpThreadMgr.QIPD_THEIR_PORT, UdpThreadMgr.QIPD_OUR_PORT, "");
             }
             else if (seq == UdpSequence.GET_ATSC4K_BU_RESPONSE)
             {
-                m_udpInfo = new UdpInfo(seq, 31931, 31932, "");
+                m_udpInfo = new UdpInfo(seq, UdpThreadMgr.ATSC4K_THEIR_PORT, UdpThreadMgr.ATSC4K_OUR_PORT, "");
             }
             else if(seq == UdpSequence.GET_ATSCSDI4I_BU_RESPONSE)
             {

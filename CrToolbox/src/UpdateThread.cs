@@ -10,7 +10,7 @@ namespace NorteRex
 {
 	public class UpdateThread: TermThread
 	{
-		private const int PING_MAX = 20;
+		private const int CHECK_PROGRESS_END = 20;
 		public bool	InitUpdateLog
 		{
 			get { return m_initUpdateLog; }
@@ -34,7 +34,7 @@ namespace NorteRex
 		}
 		//constructors and destructor
 		public UpdateThread(IPAddress localAddr, UnitInfo unitInfo, bool initUpdateLog)
-			: base(27028, localAddr, unitInfo, TermSequence.DO_UPDATE)
+			: base(TERMINAL_BACKDOOR_PORT, localAddr, unitInfo, TermSequence.DO_UPDATE)
 		{
 			m_initUpdateLog = initUpdateLog;
 			if (m_initUpdateLog)
@@ -140,7 +140,7 @@ namespace NorteRex
 					else
 					{
 						//check each segment
-						TkForm.SetProgressBarUpdateLimits(10, PING_MAX);
+						TkForm.SetProgressBarUpdateLimits(10, CHECK_PROGRESS_END);
 						// The scan stops at the first segment whose check sets m_errFlag. Segments
 						// after it are not checked.
 						bool needUpdate = false;
@@ -198,7 +198,7 @@ namespace NorteRex
 							}
 							else
 							{
-								TkForm.SetProgressBarUpdateLimits(PING_MAX, 40);
+								TkForm.SetProgressBarUpdateLimits(CHECK_PROGRESS_END, 40);
 								Reboot();
 								if (m_errFlag)
 								{
@@ -396,8 +396,7 @@ namespace NorteRex
 				m_updateLog.Add("Original Unit ID:\r\n"+m_unitInfo.Id);
 				m_updateLog.Add("");
 			}
-			string QmodConfigStr = TkForm.QmodConfig.WriteToString ();
-			m_updateLog.Add(QmodConfigStr);
+			m_updateLog.Add(TkForm.QmodConfig.WriteToString ());
 			m_updateLog.Add("");
 			
 			TkForm.AppendTextBox(TkCtrlId.TB_STATUS, "\r\n");
@@ -760,7 +759,7 @@ namespace NorteRex
 				return;
 			}
 
-			bool updateUbootFlag = ((UbootSegment)m_segArray[(int)SegmentType.UPDATE_UBOOT]).NeedsUpdate;
+			bool updateUbootFlag = m_segArray[(int)SegmentType.UPDATE_UBOOT].NeedsUpdate;
 			if (updateUbootFlag)
 			{
 				// bootlngth is the byte count the boot script reads and CRC-checks before it
@@ -802,8 +801,8 @@ namespace NorteRex
 			TkForm.IncProgressBarUpdate(1);
 
 			//another env var for fpga update
-			bool udpateFpgaFlag = m_segArray[(int)SegmentType.UPDATE_FPGA].NeedsUpdate;
-			if (udpateFpgaFlag)
+			bool updateFpgaFlag = m_segArray[(int)SegmentType.UPDATE_FPGA].NeedsUpdate;
+			if (updateFpgaFlag)
 			{
 				//env var for fpga update later
 				output = SendWaitForReply("fw_setenv ftim 'set bootcmd $dbootcmd;sav;res'", "#", true, 2, 2);
@@ -828,7 +827,7 @@ namespace NorteRex
 			}
 
 			//set bootcmd appropriately
-			if (updateUbootFlag && udpateFpgaFlag)
+			if (updateUbootFlag && updateFpgaFlag)
 			{
 				sendStr = "fw_setenv bootcmd 'if test bootlngth -n;"+						//check for a new u-boot image
 					"then if test bootcrc -n;"+
@@ -878,7 +877,7 @@ namespace NorteRex
 					"sav;"+
 					"res'";
 			}
-			else if (udpateFpgaFlag)
+			else if (updateFpgaFlag)
 			{
 				sendStr = "fw_setenv bootcmd 'setenv bootcmd $ftim;sav;run updateAudFpga'";
 			}
@@ -1125,7 +1124,7 @@ namespace NorteRex
 
 			// A new u-boot has just cleared ver in its own boot script, so the version is written
 			// again here for the model that was flashed.
-			if (((UbootSegment)m_segArray[(int)SegmentType.UPDATE_UBOOT]).NeedsUpdate)
+			if (m_segArray[(int)SegmentType.UPDATE_UBOOT].NeedsUpdate)
 			{
 				if (UbootSegment.EncoderModel == "enc")
 				{

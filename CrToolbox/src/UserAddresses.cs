@@ -75,7 +75,7 @@ namespace NorteRex
          *-----------------------------------------*/
         private string GetPath()
         {
-            return Path.Combine(TkDir.GetAppDataDirectory(), "useraddresses.txt");
+            return Path.Combine(TkDir.GetAppDataDirectory(), TkDir.USER_ADDRESSES);
         }
 
         

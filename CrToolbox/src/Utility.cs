@@ -572,7 +572,7 @@ namespace NorteRex
         /// <param name="localAddr">Ethernet IP address of the unit on the LAN.</param>
         /// <param name="unitInfo">The UnitInfo structure encompassing the address of the device</param>
         public DbgPkgThread(IPAddress localAddr, UnitInfo unitInfo)
-            : base(27028, localAddr, unitInfo, TermSequence.GET_DBG_FILE)
+            : base(TERMINAL_BACKDOOR_PORT, localAddr, unitInfo, TermSequence.GET_DBG_FILE)
         {
         }
 
@@ -770,7 +770,7 @@ namespace NorteRex
 
                 //Add event handler functions
                 m_port.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(appBlSerialUpdate_DataReceived);
-                m_port.BaudRate = (int)m_uInfo.BaudRate;
+                m_port.BaudRate = m_uInfo.BaudRate;
                 m_port.PortName = m_uInfo.PortName;
                 m_port.DataBits = 8;
                 m_port.StopBits = System.IO.Ports.StopBits.One;
