@@ -32,7 +32,7 @@ namespace NorteRex.Tests
         }
 
         // A unit typed in by address with its model, as PingTool makes it when the ARP table has no MAC.
-        static UnitInfo Unit(string addr, DeviceType device, LormeNia model = LormeNia.INVALID)
+        static UnitInfo Unit(string addr, DeviceType device, ModelType model = ModelType.INVALID)
         {
             return new UnitInfo(addr, null) { Device = device, Model = model };
         }
@@ -63,10 +63,10 @@ namespace NorteRex.Tests
         }
 
         [Theory]
-        [InlineData(TermSequence.GET_TUNER_INFO, "10.77.0.12", DeviceType.TUNER, LormeNia.ATSC_4, "Lobby Tuner", "2.10 / 3.7", "00-14-C8-0E-00-01")]
-        [InlineData(TermSequence.GET_QIPD_INFO, "10.77.0.14", DeviceType.QIPD, LormeNia.QIPD, "Lobby QIPD", "2.15", "00-14-C8-15-00-01")]
-        [InlineData(TermSequence.GET_DX_INFO, "10.77.0.20", DeviceType.DX, LormeNia.INVALID, "Lobby Sign", "1.4.7", "")]
-        public void LookupFillsNameVersionsAndMac(TermSequence seq, string addr, DeviceType device, LormeNia model,
+        [InlineData(TermSequence.GET_TUNER_INFO, "10.77.0.12", DeviceType.TUNER, ModelType.ATSC_4, "Lobby Tuner", "2.10 / 3.7", "00-14-C8-0E-00-01")]
+        [InlineData(TermSequence.GET_QIPD_INFO, "10.77.0.14", DeviceType.QIPD, ModelType.QIPD, "Lobby QIPD", "2.15", "00-14-C8-15-00-01")]
+        [InlineData(TermSequence.GET_DX_INFO, "10.77.0.20", DeviceType.DX, ModelType.INVALID, "Lobby Sign", "1.4.7", "")]
+        public void LookupFillsNameVersionsAndMac(TermSequence seq, string addr, DeviceType device, ModelType model,
             string name, string version, string mac)
         {
             UnitInfo unit = Unit(addr, device, model);
@@ -90,7 +90,7 @@ namespace NorteRex.Tests
             Tftpd32Mgr tftp = Tftp(pack);
             try
             {
-                UnitInfo unit = Unit("10.77.0.11", DeviceType.QMOD, LormeNia.HDMI2);
+                UnitInfo unit = Unit("10.77.0.11", DeviceType.QMOD, ModelType.HDMI2);
                 Assert.False(Run(m => m.Start(TermSequence.DO_UPDATE, PcAddr, unit, new[] { "T" }), 600).ErrFlag);
                 Assert.Equal("2.5.7", unit.Version1);
             }
@@ -155,7 +155,7 @@ namespace NorteRex.Tests
         [Fact]
         public void ChannelMapSentIsReadBack()
         {
-            UnitInfo unit = Unit("10.77.0.14", DeviceType.QIPD, LormeNia.QIPD);
+            UnitInfo unit = Unit("10.77.0.14", DeviceType.QIPD, ModelType.QIPD);
             unit.ChannelMap = new QipdChannelMap();
             unit.ChannelMap.Read("udp://@239.001.001.009:1234 :3 :9.1 :KNEW\r\nrtp://@239.001.001.010:5000 :1 :10.2 :KTWO");
             Assert.False(Run(m => m.Start(TermSequence.SEND_CH_MAP, PcAddr, unit)).ErrFlag);

@@ -29,7 +29,7 @@ namespace NorteRex
             m_blPath = blPath;
             m_logUpdate = logUpdate;
             m_progId = (uInfo.Device == DeviceType.DXL) ? TkCtrlId.PB_DXL_UPDATE :
-                (uInfo.Model == LormeNia.ICC1TC) ? TkCtrlId.PB_TC_UPDATE : TkCtrlId.PB_QIPD_ADV_UPDATE;
+                (uInfo.Model == ModelType.ICC1TC) ? TkCtrlId.PB_TC_UPDATE : TkCtrlId.PB_QIPD_ADV_UPDATE;
         }
 
         /// <summary>

@@ -20,8 +20,8 @@ namespace NorteRex
 
 			// Only the HDMI1_5 and HDMI_RGB models carry this data. Other models skip the segment
 			// without touching the progress bar.
-			if(m_updateTh.CurrentUnitInfo.Model != LormeNia.HDMI1_5 &&
-				m_updateTh.CurrentUnitInfo.Model != LormeNia.HDMI_RGB)
+			if(m_updateTh.CurrentUnitInfo.Model != ModelType.HDMI1_5 &&
+				m_updateTh.CurrentUnitInfo.Model != ModelType.HDMI_RGB)
 			{
 				m_updateLog.Add("EdidSegment.UpdateNeeded(), ending.");
 				return false;

@@ -49,22 +49,22 @@ namespace NorteRex
             // segment.
             switch (m_updateTh.CurrentUnitInfo.Model)
             {
-                case LormeNia.SDI1_5:
-                case LormeNia.SDI2:
-                case LormeNia.SDI_HDMI:
-                case LormeNia.QIP_SDI2:
-                case LormeNia.QIP_SDI_HDMI:
+                case ModelType.SDI1_5:
+                case ModelType.SDI2:
+                case ModelType.SDI_HDMI:
+                case ModelType.QIP_SDI2:
+                case ModelType.QIP_SDI_HDMI:
                     m_fpgaType = "SDI";
                     break;
-                case LormeNia.HDMI1_5:
-                case LormeNia.HDMI2:
-                case LormeNia.HDMI_RGB:
-                case LormeNia.QIP_HDMI_RGB:
-                case LormeNia.QIP_HDMI2:
+                case ModelType.HDMI1_5:
+                case ModelType.HDMI2:
+                case ModelType.HDMI_RGB:
+                case ModelType.QIP_HDMI_RGB:
+                case ModelType.QIP_HDMI2:
                     m_fpgaType = "HDMI";
                     break;
-                case LormeNia.YPB2:
-                case LormeNia.QIP_YPB2:
+                case ModelType.YPB2:
+                case ModelType.QIP_YPB2:
                     m_fpgaType = "YPB";
                     break;
                 default:

@@ -269,11 +269,11 @@ namespace NorteRex {
             // The DV query runs for QIPD units and for the listed decoder models; extend this list
             // when another model answers DV.
             if (m_unitInfo.Device == DeviceType.QIPD
-             || m_unitInfo.Model == LormeNia.ATSC_4K
-             || m_unitInfo.Model == LormeNia.ATSC_SDI_4I
-             || m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI
-             || m_unitInfo.Model == LormeNia.IPSDI4I
-             || m_unitInfo.Model == LormeNia.ATSC_MINI ) {
+             || m_unitInfo.Model == ModelType.ATSC_4K
+             || m_unitInfo.Model == ModelType.ATSC_SDI_4I
+             || m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI
+             || m_unitInfo.Model == ModelType.IPSDI4I
+             || m_unitInfo.Model == ModelType.ATSC_MINI ) {
                 // Firmware revision for QIPD specialty tasks and 
                 // all decoders that use DintFwVersion command.
                 m_term.ResetInput();

@@ -150,13 +150,13 @@ namespace NorteRex
         /// </summary>
         internal static string RowGroup(UnitInfo unit)
         {
-            if (unit.Device == DeviceType.TUNER && (unit.Model == LormeNia.ATSC_4K || unit.Model == LormeNia.ATSC_MINI))
+            if (unit.Device == DeviceType.TUNER && (unit.Model == ModelType.ATSC_4K || unit.Model == ModelType.ATSC_MINI))
             {
                 return unit.Model.ToString();
             }
-            if (unit.Device == DeviceType.TUNER && (unit.Model == LormeNia.ATSC_SDI_4I || unit.Model == LormeNia.ATSC_SDI_4I_ASI))
+            if (unit.Device == DeviceType.TUNER && (unit.Model == ModelType.ATSC_SDI_4I || unit.Model == ModelType.ATSC_SDI_4I_ASI))
             {
-                return LormeNia.ATSC_SDI_4I.ToString();
+                return ModelType.ATSC_SDI_4I.ToString();
             }
             return unit.Device.ToString();
         }

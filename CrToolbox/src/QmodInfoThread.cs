@@ -153,7 +153,7 @@ namespace NorteRex
             }
 
             // The model is parsed only when it is not already known.
-            if (m_unitInfo.Model == LormeNia.INVALID)            //can't tell firmware model so use model
+            if (m_unitInfo.Model == ModelType.INVALID)            //can't tell firmware model so use model
             {
                 // The class matches non-whitespace, '|' or space, so the capture runs to the line
                 // end. For example, "Model QIP HDMI2\r\n" gives "QIP HDMI2" after Trim.
@@ -299,53 +299,53 @@ namespace NorteRex
                 response = m_term.InputToString();                      //turn input in string for checking
 
                 string name = string.Empty;
-                LormeNia modelType = LormeNia.INVALID;
+                ModelType modelType = ModelType.INVALID;
                 // Order matters because IndexOf matches substrings. "QIP HDMI2" contains "HDMI2"
                 // and "QIP YPB2" contains "YPB2", so the more specific strings must be tested
                 // first.
                 if (response.IndexOf("QIP HDMI2") >= 0) 
                 {
-                    modelType = LormeNia.QIP_HDMI2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.QIP_HDMI2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("QIP SDI2") >= 0) 
                 {
-                    modelType = LormeNia.QIP_SDI2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.QIP_SDI2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("QIP SDI HDMI") >= 0) 
                 { 
-                    modelType = LormeNia.QIP_SDI_HDMI;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.QIP_SDI_HDMI;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("QIP YPB2") >= 0) 
                 {
-                    modelType = LormeNia.QIP_YPB2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.QIP_YPB2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("YPB2") >= 0) 
                 {
-                    modelType = LormeNia.YPB2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.YPB2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("HDMI1.5") >= 0) 
                 {
-                    modelType = LormeNia.HDMI1_5;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.HDMI1_5;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("SDI1.5") >= 0) 
                 {
-                    modelType = LormeNia.SDI1_5;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.SDI1_5;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("HDMI2") >= 0) 
                 {
-                    modelType = LormeNia.HDMI2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.HDMI2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("SDI2") >= 0) 
                 {
-                    modelType = LormeNia.SDI2;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.SDI2;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("SDI HDMI") >= 0) 
                 {
-                    modelType = LormeNia.SDI_HDMI;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.SDI_HDMI;  name = CrModel.ModelToStr(modelType);
                 }
                 else if (response.IndexOf("HDMI RGB") >= 0) 
                 {
-                    modelType = LormeNia.HDMI_RGB;  name = CrModel.ModelToStr(modelType);
+                    modelType = ModelType.HDMI_RGB;  name = CrModel.ModelToStr(modelType);
                 }
 
                 // An unrecognised model string leaves Name and Model unchanged.

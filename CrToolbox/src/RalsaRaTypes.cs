@@ -47,7 +47,7 @@ namespace NorteRex
 		NUM_SEG_TYPES = MAX
 	};
 
-	public enum LormeNia : int 
+	public enum ModelType : int 
 	{
         /// <summary>
         /// INVALID is pinned to zero, so a default or unset model reads as invalid rather than as a

@@ -97,7 +97,7 @@ namespace NorteRex
                     }
 
                     m_unitInfo.Device = DeviceType.TUNER;
-                    m_unitInfo.Model = LormeNia.ATSC_4K;
+                    m_unitInfo.Model = ModelType.ATSC_4K;
                     m_unitInfo.BootloaderMode = true;
                     m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                     m_unitInfo.Name = "Bootloader Mode";
@@ -121,7 +121,7 @@ namespace NorteRex
                     }
 
                     m_unitInfo.Device = DeviceType.QIPD;
-                    m_unitInfo.Model = LormeNia.QIPD;
+                    m_unitInfo.Model = ModelType.QIPD;
                     m_unitInfo.BootloaderMode = true;
                     m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                     m_unitInfo.Name = "Bootloader Mode";
@@ -145,7 +145,7 @@ namespace NorteRex
                     }
 
                     m_unitInfo.Device = DeviceType.IPSDI4I;
-                    m_unitInfo.Model = LormeNia.IPSDI4I;
+                    m_unitInfo.Model = ModelType.IPSDI4I;
                     m_unitInfo.BootloaderMode = true;
                     m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                     m_unitInfo.Name = "Bootloader Mode";
@@ -169,7 +169,7 @@ namespace NorteRex
                     }
 
                     m_unitInfo.Device = DeviceType.ICC1TC;
-                    m_unitInfo.Model = LormeNia.ICC1TC;
+                    m_unitInfo.Model = ModelType.ICC1TC;
                     m_unitInfo.BootloaderMode = true;
                     m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                     m_unitInfo.Name = "Bootloader Mode";
@@ -193,7 +193,7 @@ namespace NorteRex
                     }
 
                     m_unitInfo.Device = DeviceType.TUNER;
-                    m_unitInfo.Model = LormeNia.ATSC_MINI;
+                    m_unitInfo.Model = ModelType.ATSC_MINI;
                     m_unitInfo.BootloaderMode = true;
                     m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                     m_unitInfo.Name = "Bootloader Mode";
@@ -228,7 +228,7 @@ namespace NorteRex
                             m_unitInfo.Version2 = s;
                             m_unitInfo.Device = DeviceType.DXL;
                             m_unitInfo.BootloaderMode = true;
-                            m_unitInfo.Model = LormeNia.DXL;
+                            m_unitInfo.Model = ModelType.DXL;
                             m_unitInfo.ModelName = CrModel.ModelToStr(m_unitInfo.Model);
                             m_unitInfo.Name = "Bootloader Mode";
                             m_unitInfo.LookupDone = true;
@@ -406,9 +406,9 @@ namespace NorteRex
                             // For these models the ">0IB" value is a separate version (Version2).
                             // For other models it is added to Version1 after " / ".
                             if (m_unitInfo.Device == DeviceType.DXL || m_unitInfo.Device == DeviceType.QIPD
-                                || m_unitInfo.Model == LormeNia.ATSC_4K || m_unitInfo.Model == LormeNia.ATSC_SDI_4I
-                                || m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI || m_unitInfo.Model == LormeNia.IPSDI4I
-                                || m_unitInfo.Model == LormeNia.ATSC_MINI)
+                                || m_unitInfo.Model == ModelType.ATSC_4K || m_unitInfo.Model == ModelType.ATSC_SDI_4I
+                                || m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI || m_unitInfo.Model == ModelType.IPSDI4I
+                                || m_unitInfo.Model == ModelType.ATSC_MINI)
                             {
                                 // The same version fixes as the bootloader branch, in the same
                                 // order for the same reason.
@@ -427,7 +427,7 @@ namespace NorteRex
                                 }
                                 m_unitInfo.Version2 = s;
                             }
-                            else if (m_unitInfo.Model == LormeNia.ICC1TC)
+                            else if (m_unitInfo.Model == ModelType.ICC1TC)
                             {
                                 m_unitInfo.Version2 = s;
                             }
@@ -459,11 +459,11 @@ namespace NorteRex
                 }
 
                 if (m_unitInfo.Device == DeviceType.QIPD
-                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == LormeNia.ATSC_SDI_4I)
-                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI)
-                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == LormeNia.ATSC_4K)
+                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == ModelType.ATSC_SDI_4I)
+                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI)
+                    || (m_unitInfo.Device == DeviceType.TUNER && m_unitInfo.Model == ModelType.ATSC_4K)
                     || m_unitInfo.Device == DeviceType.IPSDI4I || m_unitInfo.Device == DeviceType.ICC1TC
-                    || (m_unitInfo.Model == LormeNia.ATSC_MINI)
+                    || (m_unitInfo.Model == ModelType.ATSC_MINI)
                     )
                 {
                     WriteLine(">DV");

@@ -313,16 +313,16 @@ namespace NorteRex
                         {
                             case DeviceType.TUNER:
                             {
-                                if (u.Model == LormeNia.ATSC_4K)
+                                if (u.Model == ModelType.ATSC_4K)
                                 {
                                     u.Index = tunerATSC4KIndex++;
                                 }
-                                else if (u.Model == LormeNia.ATSC_SDI_4I ||
-                                            u.Model == LormeNia.ATSC_SDI_4I_ASI)
+                                else if (u.Model == ModelType.ATSC_SDI_4I ||
+                                            u.Model == ModelType.ATSC_SDI_4I_ASI)
                                 {
                                     u.Index = tunerATSC4KSDIIndex++;
                                 }
-                                else if (u.Model == LormeNia.ATSC_MINI)
+                                else if (u.Model == ModelType.ATSC_MINI)
                                 {
                                     u.Index = tunerATSCMiniIndex++;
                                 }

@@ -55,20 +55,20 @@ namespace NorteRex
             // open UDP
             // setup a temporary UDP listener, specific to this target IP, timeout after a specific amount of time
             UdpSequence seq = UdpSequence.GET_QIPD_BU_RESPONSE;
-            if (m_unitInfo.Model == LormeNia.ATSC_4K)
+            if (m_unitInfo.Model == ModelType.ATSC_4K)
             {
                 seq = UdpSequence.GET_ATSC4K_BU_RESPONSE;
             }
-            else if ((m_unitInfo.Model == LormeNia.ATSC_SDI_4I) ||
-                (m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI))
+            else if ((m_unitInfo.Model == ModelType.ATSC_SDI_4I) ||
+                (m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI))
             {
                 seq = UdpSequence.GET_ATSCSDI4I_BU_RESPONSE;
             }
-            else if (m_unitInfo.Model == LormeNia.IPSDI4I)
+            else if (m_unitInfo.Model == ModelType.IPSDI4I)
             {
                 seq = UdpSequence.GET_IPSDI4I_BU_RESPONSE;
             }
-            else if (m_unitInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_unitInfo.Model == ModelType.ATSC_MINI)
             {
                 seq = UdpSequence.GET_ATSCMINI_BU_RESPONSE;
             }
@@ -110,40 +110,40 @@ namespace NorteRex
 
             string dir = TkForm.GetDir(DirType.QIPD_PACK);
 
-            if (m_unitInfo.Model == LormeNia.ATSC_4K)
+            if (m_unitInfo.Model == ModelType.ATSC_4K)
             {
                 dir = TkForm.GetDir(DirType.ATSC_4K_PACK);
             }
-            else if ((m_unitInfo.Model == LormeNia.ATSC_SDI_4I) ||
-                (m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI))
+            else if ((m_unitInfo.Model == ModelType.ATSC_SDI_4I) ||
+                (m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI))
             {
                 dir = TkForm.GetDir(DirType.ATSC_SDI_4I_PACK);
             }
-            else if (m_unitInfo.Model == LormeNia.IPSDI4I)
+            else if (m_unitInfo.Model == ModelType.IPSDI4I)
             {
                 dir = TkForm.GetDir(DirType.IP_SDI_4I_PACK);
             }
-            else if (m_unitInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_unitInfo.Model == ModelType.ATSC_MINI)
             {
                 dir = TkForm.GetDir(DirType.ATSC_MINI_PACK);
             }
 
             TbDecConfiguration tbConfig = TkForm.QipdConfig;
 
-            if (m_unitInfo.Model == LormeNia.ATSC_4K)
+            if (m_unitInfo.Model == ModelType.ATSC_4K)
             {
                 tbConfig = TkForm.Atsc4kConfig;
             }
-            else if ((m_unitInfo.Model == LormeNia.ATSC_SDI_4I) ||
-                (m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI))
+            else if ((m_unitInfo.Model == ModelType.ATSC_SDI_4I) ||
+                (m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI))
             {
                 tbConfig = TkForm.Atscsdi4iConfig;
             }
-            else if (m_unitInfo.Model == LormeNia.IPSDI4I)
+            else if (m_unitInfo.Model == ModelType.IPSDI4I)
             {
                 tbConfig = TkForm.ipsdi4iConfig;
             }
-            else if (m_unitInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_unitInfo.Model == ModelType.ATSC_MINI)
             {
                 tbConfig = TkForm.atscminiConfig;
             }
@@ -435,40 +435,40 @@ namespace NorteRex
 
             string dir = TkForm.GetDir(DirType.QIPD_PACK);
 
-            if (m_unitInfo.Model == LormeNia.ATSC_4K)
+            if (m_unitInfo.Model == ModelType.ATSC_4K)
             {
                 dir = TkForm.GetDir(DirType.ATSC_4K_PACK);
             }
-            else if ((m_unitInfo.Model == LormeNia.ATSC_SDI_4I) ||
-                (m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI))
+            else if ((m_unitInfo.Model == ModelType.ATSC_SDI_4I) ||
+                (m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI))
             {
                 dir = TkForm.GetDir(DirType.ATSC_SDI_4I_PACK);
             }
-            else if (m_unitInfo.Model == LormeNia.IPSDI4I)
+            else if (m_unitInfo.Model == ModelType.IPSDI4I)
             {
                 dir = TkForm.GetDir(DirType.IP_SDI_4I_PACK);
             }
-            else if (m_unitInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_unitInfo.Model == ModelType.ATSC_MINI)
             {
                 dir = TkForm.GetDir(DirType.ATSC_MINI_PACK);
             }
 
             TbDecConfiguration tbConfig = TkForm.QipdConfig;
 
-            if (m_unitInfo.Model == LormeNia.ATSC_4K)
+            if (m_unitInfo.Model == ModelType.ATSC_4K)
             {
                 tbConfig = TkForm.Atsc4kConfig;
             }
-            else if ((m_unitInfo.Model == LormeNia.ATSC_SDI_4I) ||
-                (m_unitInfo.Model == LormeNia.ATSC_SDI_4I_ASI))
+            else if ((m_unitInfo.Model == ModelType.ATSC_SDI_4I) ||
+                (m_unitInfo.Model == ModelType.ATSC_SDI_4I_ASI))
             {
                 tbConfig = TkForm.Atscsdi4iConfig;
             }
-            else if (m_unitInfo.Model == LormeNia.IPSDI4I)
+            else if (m_unitInfo.Model == ModelType.IPSDI4I)
             {
                 tbConfig = TkForm.ipsdi4iConfig;
             }
-            else if (m_unitInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_unitInfo.Model == ModelType.ATSC_MINI)
             {
                 tbConfig = TkForm.atscminiConfig;
             }

@@ -135,22 +135,22 @@ namespace NorteRex
                 case TermSequence.GET_QMOD_INFO:
                     match = (u.Device == DeviceType.QMOD); break;
                 case TermSequence.GET_TUNER_INFO:
-                    match = tuner && u.Model != LormeNia.ATSC_4K && u.Model != LormeNia.ATSC_SDI_4I
-                        && u.Model != LormeNia.ATSC_SDI_4I_ASI && u.Model != LormeNia.ATSC_MINI; break;
+                    match = tuner && u.Model != ModelType.ATSC_4K && u.Model != ModelType.ATSC_SDI_4I
+                        && u.Model != ModelType.ATSC_SDI_4I_ASI && u.Model != ModelType.ATSC_MINI; break;
                 case TermSequence.GET_DXL_INFO:
                     match = (u.Device == DeviceType.DXL); break;
                 case TermSequence.GET_QIPD_INFO:
                     match = (u.Device == DeviceType.QIPD); break;
                 case TermSequence.GET_ATSC4K_INFO:
-                    match = tuner && u.Model == LormeNia.ATSC_4K; break;
+                    match = tuner && u.Model == ModelType.ATSC_4K; break;
                 case TermSequence.GET_ATSCSDI4I_INFO:
-                    match = tuner && (u.Model == LormeNia.ATSC_SDI_4I || u.Model == LormeNia.ATSC_SDI_4I_ASI); break;
+                    match = tuner && (u.Model == ModelType.ATSC_SDI_4I || u.Model == ModelType.ATSC_SDI_4I_ASI); break;
                 case TermSequence.GET_IPSDI4I_INFO:
                     match = (u.Device == DeviceType.IPSDI4I); break;
                 case TermSequence.GET_ICC1TC_INFO:
                     match = (u.Device == DeviceType.ICC1TC); break;
                 case TermSequence.GET_ATSCMINI_INFO:
-                    match = tuner && u.Model == LormeNia.ATSC_MINI; break;
+                    match = tuner && u.Model == ModelType.ATSC_MINI; break;
                 case TermSequence.GET_DX_INFO:
                     match = (u.Device == DeviceType.DX); break;
             }

@@ -566,7 +566,7 @@ namespace NorteRex
                     listView.Items.Add(lvItem);
                     continue;
                 }
-                if (tabIndex == (int)UnitTab.ATSC_4K && unit.Device == DeviceType.TUNER && unit.Model == LormeNia.ATSC_4K)
+                if (tabIndex == (int)UnitTab.ATSC_4K && unit.Device == DeviceType.TUNER && unit.Model == ModelType.ATSC_4K)
                 {
                     var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
@@ -593,7 +593,7 @@ namespace NorteRex
                 }
                 if (tabIndex == (int)UnitTab.ATSC_SDI_4I 
                     && unit.Device == DeviceType.TUNER 
-                    && (unit.Model == LormeNia.ATSC_SDI_4I || unit.Model == LormeNia.ATSC_SDI_4I_ASI) )
+                    && (unit.Model == ModelType.ATSC_SDI_4I || unit.Model == ModelType.ATSC_SDI_4I_ASI) )
                 {
                     var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);
@@ -621,9 +621,9 @@ namespace NorteRex
                 // The generic TUNER tab leaves out the models that have their own tabs, so they
                 // are not listed twice.
                 if (tabIndex == (int)UnitTab.TUNER && unit.Device == DeviceType.TUNER
-                    && unit.Model != LormeNia.ATSC_4K
-                    && unit.Model != LormeNia.ATSC_SDI_4I && unit.Model != LormeNia.ATSC_SDI_4I_ASI
-                    && unit.Model != LormeNia.ATSC_MINI )
+                    && unit.Model != ModelType.ATSC_4K
+                    && unit.Model != ModelType.ATSC_SDI_4I && unit.Model != ModelType.ATSC_SDI_4I_ASI
+                    && unit.Model != ModelType.ATSC_MINI )
                 {
                     var macAddr = unit.MacAddress;
                     // Tuner rows put the model name in the first column and the unit name in the
@@ -701,7 +701,7 @@ namespace NorteRex
                     listView.Items.Add(lvItem);
                     continue;
                 }
-                if (tabIndex == (int)UnitTab.ATSC_MINI && unit.Device == DeviceType.TUNER && unit.Model == LormeNia.ATSC_MINI)
+                if (tabIndex == (int)UnitTab.ATSC_MINI && unit.Device == DeviceType.TUNER && unit.Model == ModelType.ATSC_MINI)
                 {
                     var macAddr = unit.MacAddress;
                     ListViewItem lvItem = new ListViewItem(unit.Name, unit.Index);

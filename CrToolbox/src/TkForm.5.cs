@@ -953,15 +953,15 @@ namespace NorteRex
                 // Tuners are split across lists by model. ATSC_SDI_4I and ATSC_SDI_4I_ASI share
                 // one list, and any model not listed falls back to the general tuner list.
                 case DeviceType.TUNER:
-                    if (uInfo.Model == LormeNia.ATSC_4K)
+                    if (uInfo.Model == ModelType.ATSC_4K)
                     {
                         listView = m_listViewAtsc4K;
                     }
-                    else if (uInfo.Model == LormeNia.ATSC_SDI_4I || uInfo.Model == LormeNia.ATSC_SDI_4I_ASI)
+                    else if (uInfo.Model == ModelType.ATSC_SDI_4I || uInfo.Model == ModelType.ATSC_SDI_4I_ASI)
                     {
                         listView = m_listViewATSCSDI4I;
                     }
-                    else if (uInfo.Model == LormeNia.ATSC_MINI)
+                    else if (uInfo.Model == ModelType.ATSC_MINI)
                     {
                         listView = m_listViewAtscMini;
                     }
@@ -1049,15 +1049,15 @@ namespace NorteRex
             }
             else if (uInfo.Device == DeviceType.TUNER)
             {
-                 if (uInfo.Model == LormeNia.ATSC_4K)
+                 if (uInfo.Model == ModelType.ATSC_4K)
                     {
                         listView = m_listViewAtsc4K;
                     }
-                    else if (uInfo.Model == LormeNia.ATSC_SDI_4I || uInfo.Model == LormeNia.ATSC_SDI_4I_ASI)
+                    else if (uInfo.Model == ModelType.ATSC_SDI_4I || uInfo.Model == ModelType.ATSC_SDI_4I_ASI)
                     {
                         listView = m_listViewATSCSDI4I;
                     }
-                    else if (uInfo.Model == LormeNia.ATSC_MINI)
+                    else if (uInfo.Model == ModelType.ATSC_MINI)
                     {
                         listView = m_listViewAtscMini;
                     }

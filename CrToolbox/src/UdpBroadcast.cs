@@ -270,7 +270,7 @@ namespace NorteRex
                                 // IPAddress.Parse throws on a bad prefix. The exception is not
                                 // caught here, so it leaves the timer tick.
                                 unitInfo.IpAddress = IPAddress.Parse(validateReply);
-                                unitInfo.Model = LormeNia.DX;
+                                unitInfo.Model = ModelType.DX;
                                 unitInfo.Device = DeviceType.DX;
                                 unitInfo.Index = index++;
 

@@ -23,7 +23,7 @@ namespace NorteRex
         private IPAddress m_ipAddress;
         private PhysicalAddress m_macAddress;
         private int m_index;
-        private LormeNia m_model;
+        private ModelType m_model;
         private DeviceType m_device;
         private bool m_lookupDone;
         private int m_lookupTries = 0;
@@ -82,7 +82,7 @@ namespace NorteRex
             set { m_index = value; }
         }
 
-        public LormeNia Model
+        public ModelType Model
         {
             get { return m_model; }
             set { m_model = value; }
@@ -241,137 +241,137 @@ namespace NorteRex
         {
             switch (macBytes[3])
             {
-                case (byte)LormeNia.ATSCPLUS1:
-                    m_model = LormeNia.ATSCPLUS1;
+                case (byte)ModelType.ATSCPLUS1:
+                    m_model = ModelType.ATSCPLUS1;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.ATSCPLUSSDI:
-                    m_model = LormeNia.ATSCPLUSSDI;
+                case (byte)ModelType.ATSCPLUSSDI:
+                    m_model = ModelType.ATSCPLUSSDI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.HDMI1_5:
+                case (byte)ModelType.HDMI1_5:
                     if (macBytes[4] == (byte)DeviceType.QMOD_HDMI_RGB)
                     {
-                        m_model = LormeNia.HDMI_RGB;
+                        m_model = ModelType.HDMI_RGB;
                         m_modelName = CrModel.ModelToStr(m_model);
                         m_device = DeviceType.QMOD;
                     }
                     else
                     {
-                        m_model = LormeNia.HDMI1_5;
+                        m_model = ModelType.HDMI1_5;
                         m_modelName = CrModel.ModelToStr(m_model);
                         m_device = DeviceType.QMOD;
                     }
                     break;
-                case (byte)LormeNia.SDI1_5:
-                    m_model = LormeNia.SDI1_5;
+                case (byte)ModelType.SDI1_5:
+                    m_model = ModelType.SDI1_5;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.YPB2:
-                    m_model = LormeNia.YPB2;
+                case (byte)ModelType.YPB2:
+                    m_model = ModelType.YPB2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.HDMI2:
-                    m_model = LormeNia.HDMI2;
+                case (byte)ModelType.HDMI2:
+                    m_model = ModelType.HDMI2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.SDI2:
-                    m_model = LormeNia.SDI2;
+                case (byte)ModelType.SDI2:
+                    m_model = ModelType.SDI2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.ATSC_4:
-                    m_model = LormeNia.ATSC_4;
+                case (byte)ModelType.ATSC_4:
+                    m_model = ModelType.ATSC_4;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.ATSC_SDI_4_ASI:
-                    m_model = LormeNia.ATSC_SDI_4_ASI;
+                case (byte)ModelType.ATSC_SDI_4_ASI:
+                    m_model = ModelType.ATSC_SDI_4_ASI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.SDI_HDMI:
-                    m_model = LormeNia.SDI_HDMI;
+                case (byte)ModelType.SDI_HDMI:
+                    m_model = ModelType.SDI_HDMI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.QIP_HDMI2:
-                    m_model = LormeNia.QIP_HDMI2;
+                case (byte)ModelType.QIP_HDMI2:
+                    m_model = ModelType.QIP_HDMI2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.QIP_SDI2:
-                    m_model = LormeNia.QIP_SDI2;
+                case (byte)ModelType.QIP_SDI2:
+                    m_model = ModelType.QIP_SDI2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.QIP_SDI_HDMI:
-                    m_model = LormeNia.QIP_SDI_HDMI;
+                case (byte)ModelType.QIP_SDI_HDMI:
+                    m_model = ModelType.QIP_SDI_HDMI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.ATSC_SDI_4:
-                    m_model = LormeNia.ATSC_SDI_4;
+                case (byte)ModelType.ATSC_SDI_4:
+                    m_model = ModelType.ATSC_SDI_4;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.DXL:
-                    m_model = LormeNia.DXL;
+                case (byte)ModelType.DXL:
+                    m_model = ModelType.DXL;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.DXL;
                     break;
-                case (byte)LormeNia.QIPD:
-                    m_model = LormeNia.QIPD;
+                case (byte)ModelType.QIPD:
+                    m_model = ModelType.QIPD;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QIPD;
                     break;
-                case (byte)LormeNia.QIP_YPB2:
-                    m_model = LormeNia.QIP_YPB2;
+                case (byte)ModelType.QIP_YPB2:
+                    m_model = ModelType.QIP_YPB2;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QMOD;
                     break;
-                case (byte)LormeNia.ATSC_4K:
-                    m_model = LormeNia.ATSC_4K;
+                case (byte)ModelType.ATSC_4K:
+                    m_model = ModelType.ATSC_4K;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.IP_DXL:
-                    m_model = LormeNia.IP_DXL;
+                case (byte)ModelType.IP_DXL:
+                    m_model = ModelType.IP_DXL;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.DXL;
                     break;
-                case (byte)LormeNia.ATSC_SDI_4I:
-                    m_model = LormeNia.ATSC_SDI_4I;
+                case (byte)ModelType.ATSC_SDI_4I:
+                    m_model = ModelType.ATSC_SDI_4I;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.ATSC_SDI_4I_ASI:
-                    m_model = LormeNia.ATSC_SDI_4I_ASI;
+                case (byte)ModelType.ATSC_SDI_4I_ASI:
+                    m_model = ModelType.ATSC_SDI_4I_ASI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.QIPDVX:
-                    m_model = LormeNia.QIPDVX;
+                case (byte)ModelType.QIPDVX:
+                    m_model = ModelType.QIPDVX;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.QIPD;
                     break;
-                case (byte)LormeNia.IPSDI4I:
-                    m_model = LormeNia.IPSDI4I;
+                case (byte)ModelType.IPSDI4I:
+                    m_model = ModelType.IPSDI4I;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.IPSDI4I;
                     break;
-                case (byte)LormeNia.ATSC_MINI:
-                    m_model = LormeNia.ATSC_MINI;
+                case (byte)ModelType.ATSC_MINI:
+                    m_model = ModelType.ATSC_MINI;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.TUNER;
                     break;
-                case (byte)LormeNia.ICC1TC:
-                    m_model = LormeNia.ICC1TC;
+                case (byte)ModelType.ICC1TC:
+                    m_model = ModelType.ICC1TC;
                     m_modelName = CrModel.ModelToStr(m_model);
                     m_device = DeviceType.ICC1TC;
                     break;
@@ -383,9 +383,9 @@ namespace NorteRex
 			// with bytes 0x4D, 0x5E gives "QMOD-HDMI2-4D5E". Other tuners keep their current name
 			// unless isUsb is true.
 			if ((m_device == DeviceType.QMOD || m_device == DeviceType.DXL || m_device == DeviceType.QIPD || 
-			    m_model == LormeNia.ATSC_4K || m_model == LormeNia.ATSC_SDI_4I || 
-			    m_model == LormeNia.ATSC_SDI_4I_ASI || m_model == LormeNia.IPSDI4I ||
-			    m_model == LormeNia.ICC1TC || m_model == LormeNia.ATSC_MINI) &&
+			    m_model == ModelType.ATSC_4K || m_model == ModelType.ATSC_SDI_4I || 
+			    m_model == ModelType.ATSC_SDI_4I_ASI || m_model == ModelType.IPSDI4I ||
+			    m_model == ModelType.ICC1TC || m_model == ModelType.ATSC_MINI) &&
                 (m_modelName != string.Empty))
             {
                 m_name = string.Format("{0}-{1:X2}{2:X2}", m_modelName,
@@ -411,11 +411,11 @@ namespace NorteRex
         public bool IsOldTuner()
         {
             return (m_device == DeviceType.TUNER &&
-                ((m_model == LormeNia.ATSC_4) ||
-                (m_model == LormeNia.ATSC_SDI_4) ||
-                (m_model == LormeNia.ATSCPLUS1) ||
-                (m_model == LormeNia.ATSCPLUSSDI) ||
-                (m_model == LormeNia.ATSC_SDI_4_ASI)));
+                ((m_model == ModelType.ATSC_4) ||
+                (m_model == ModelType.ATSC_SDI_4) ||
+                (m_model == ModelType.ATSCPLUS1) ||
+                (m_model == ModelType.ATSCPLUSSDI) ||
+                (m_model == ModelType.ATSC_SDI_4_ASI)));
         }
 
         /// <summary>

@@ -129,7 +129,7 @@ namespace NorteRex
                                 // Check for duplicate, only IP Address is checked 
                                 if (!m_userList.Exists(delegate(UserAddress x) { return (x.IpAddressStr.CompareTo(ipAddr) == 0); }))
                                 {
-                                    UserAddress userAddr = new UserAddress(ipAddr, CrModel.ModelToStr(LormeNia.QIPD));
+                                    UserAddress userAddr = new UserAddress(ipAddr, CrModel.ModelToStr(ModelType.QIPD));
                                     m_userList.Add(userAddr);
                                     write = true;
                                 }
@@ -146,7 +146,7 @@ namespace NorteRex
                                 ipAddr = CheckIpAddress(ipAddr);
 
                                 // Check for duplicate, only IP Address is checked
-                                if (CrModel.StrToModel(device) != LormeNia.INVALID || device == "DX")
+                                if (CrModel.StrToModel(device) != ModelType.INVALID || device == "DX")
                                 {
                                     if (!string.IsNullOrEmpty(ipAddr))
                                     {
@@ -344,7 +344,7 @@ namespace NorteRex
 
                 ipAddr = CheckIpAddress(ipAddr.Trim());
                 // Models that are not recognized, other than DX, are ignored.
-                if (CrModel.StrToModel(device) != LormeNia.INVALID || device == "DX")
+                if (CrModel.StrToModel(device) != ModelType.INVALID || device == "DX")
                 {
                     if (!string.IsNullOrEmpty(ipAddr))
                     {
@@ -479,7 +479,7 @@ namespace NorteRex
         /// One saved entry. SetModelInfo derives Model and Device from the model name.
         /// </summary>
         private string m_ipAddressStr = string.Empty;
-        private LormeNia m_model;
+        private ModelType m_model;
         private string m_modelName = string.Empty;
         private DeviceType m_device;
 
@@ -489,7 +489,7 @@ namespace NorteRex
             set { m_ipAddressStr = value; }
         }
 
-        public LormeNia Model
+        public ModelType Model
         {
             get { return m_model; }
             set { m_model = value; }
@@ -531,32 +531,32 @@ namespace NorteRex
             {
                 m_device = DeviceType.DX;
             }
-            else if (m_model != LormeNia.INVALID)
+            else if (m_model != ModelType.INVALID)
             {
                 switch (m_model)
                 {
-                    case LormeNia.DXL:
-                    case LormeNia.IP_DXL:
+                    case ModelType.DXL:
+                    case ModelType.IP_DXL:
                        m_device = DeviceType.DXL;
                        break;
 
-                    case LormeNia.ATSC_4:            
-                    case LormeNia.ATSC_SDI_4:    
-                    case LormeNia.ATSCPLUS1:         
-                    case LormeNia.ATSCPLUSSDI:       
-                    case LormeNia.ATSC_SDI_4I:
-                    case LormeNia.ATSC_4K:
-                    case LormeNia.ATSC_SDI_4I_ASI:
-                    case LormeNia.ATSC_MINI:
+                    case ModelType.ATSC_4:            
+                    case ModelType.ATSC_SDI_4:    
+                    case ModelType.ATSCPLUS1:         
+                    case ModelType.ATSCPLUSSDI:       
+                    case ModelType.ATSC_SDI_4I:
+                    case ModelType.ATSC_4K:
+                    case ModelType.ATSC_SDI_4I_ASI:
+                    case ModelType.ATSC_MINI:
                         m_device = DeviceType.TUNER;
                         break;
                 
-                    case LormeNia.QIPD:
-                    case LormeNia.QIPDVX: 
+                    case ModelType.QIPD:
+                    case ModelType.QIPDVX: 
                         m_device = DeviceType.QIPD;
                         break;
 
-                    case LormeNia.IPSDI4I:
+                    case ModelType.IPSDI4I:
                         m_device = DeviceType.IPSDI4I;
                         break;
 

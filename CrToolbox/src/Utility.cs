@@ -1115,13 +1115,13 @@ namespace NorteRex
                         if (m_uInfo.Device == DeviceType.DXL)
                             TkForm.SetProgressBar(TkCtrlId.PB_DXL_UPDATE, prevCt);
                         else if (m_uInfo.Device == DeviceType.QIPD ||
-                                 m_uInfo.Model == LormeNia.ATSC_4K ||
-                                 m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                                 m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                                 m_uInfo.Model == LormeNia.IPSDI4I ||
-                                 m_uInfo.Model == LormeNia.ATSC_MINI)
+                                 m_uInfo.Model == ModelType.ATSC_4K ||
+                                 m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                                 m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                                 m_uInfo.Model == ModelType.IPSDI4I ||
+                                 m_uInfo.Model == ModelType.ATSC_MINI)
                             TkForm.SetProgressBar(TkCtrlId.PB_QIPD_ADV_UPDATE, prevCt);
-                        else if (m_uInfo.Model == LormeNia.ICC1TC)
+                        else if (m_uInfo.Model == ModelType.ICC1TC)
                             TkForm.SetProgressBar(TkCtrlId.PB_TC_UPDATE, prevCt);
                     }
                     Application.DoEvents();
@@ -1162,23 +1162,23 @@ namespace NorteRex
         {
             TkCtrlId progId = TkCtrlId.PB_DXL_UPDATE;
             if (m_uInfo.Device == DeviceType.QIPD ||
-                m_uInfo.Model == LormeNia.ATSC_4K ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                m_uInfo.Model == LormeNia.IPSDI4I ||
-                m_uInfo.Model == LormeNia.ATSC_MINI)
+                m_uInfo.Model == ModelType.ATSC_4K ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                m_uInfo.Model == ModelType.IPSDI4I ||
+                m_uInfo.Model == ModelType.ATSC_MINI)
                 progId = TkCtrlId.PB_QIPD_ADV_UPDATE;
-            else if (m_uInfo.Model == LormeNia.ICC1TC)
+            else if (m_uInfo.Model == ModelType.ICC1TC)
                 progId = TkCtrlId.PB_TC_UPDATE;
             TkCtrlId lblId = TkCtrlId.LBL_DXL_UPDATE_DEVICE;
             if (m_uInfo.Device == DeviceType.QIPD || 
-                m_uInfo.Model == LormeNia.ATSC_4K ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                m_uInfo.Model == LormeNia.IPSDI4I ||
-                m_uInfo.Model == LormeNia.ATSC_MINI)
+                m_uInfo.Model == ModelType.ATSC_4K ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                m_uInfo.Model == ModelType.IPSDI4I ||
+                m_uInfo.Model == ModelType.ATSC_MINI)
                 lblId = TkCtrlId.LBL_QIPD_ADV_UPDATE_DEVICE;
-            else if (m_uInfo.Model == LormeNia.ICC1TC)
+            else if (m_uInfo.Model == ModelType.ICC1TC)
                 lblId = TkCtrlId.LBL_TC_UPDATE;
 
             TkForm.ClearProgressBar(progId);
@@ -1204,23 +1204,23 @@ namespace NorteRex
         {
             TkCtrlId progId = TkCtrlId.PB_DXL_UPDATE;
             if (m_uInfo.Device == DeviceType.QIPD || 
-                m_uInfo.Model == LormeNia.ATSC_4K ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                m_uInfo.Model == LormeNia.IPSDI4I ||
-                m_uInfo.Model == LormeNia.ATSC_MINI)
+                m_uInfo.Model == ModelType.ATSC_4K ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                m_uInfo.Model == ModelType.IPSDI4I ||
+                m_uInfo.Model == ModelType.ATSC_MINI)
                 progId = TkCtrlId.PB_QIPD_ADV_UPDATE;
-            else if (m_uInfo.Model == LormeNia.ICC1TC)
+            else if (m_uInfo.Model == ModelType.ICC1TC)
                 progId = TkCtrlId.PB_TC_UPDATE;
             TkCtrlId lblId = TkCtrlId.LBL_DXL_UPDATE_DEVICE;
             if (m_uInfo.Device == DeviceType.QIPD ||
-                m_uInfo.Model == LormeNia.ATSC_4K ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                m_uInfo.Model == LormeNia.IPSDI4I ||
-                m_uInfo.Model == LormeNia.ATSC_MINI)
+                m_uInfo.Model == ModelType.ATSC_4K ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                m_uInfo.Model == ModelType.IPSDI4I ||
+                m_uInfo.Model == ModelType.ATSC_MINI)
                 lblId = TkCtrlId.LBL_QIPD_ADV_UPDATE_DEVICE;
-            else if (m_uInfo.Model == LormeNia.ICC1TC)
+            else if (m_uInfo.Model == ModelType.ICC1TC)
                 lblId = TkCtrlId.LBL_TC_UPDATE;
 
             String str = "Updating " + m_uInfo.Name + ((isApp) ? " Application" : " Bootloader");
@@ -1271,12 +1271,12 @@ namespace NorteRex
             if (m_uInfo.Device == DeviceType.DXL)
                 TkForm.SetLabel(TkCtrlId.LBL_DXL_ELAPSED, str);
             else if (m_uInfo.Device == DeviceType.QIPD ||
-                     m_uInfo.Model == LormeNia.ATSC_4K ||
-                     m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                     m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI ||
-                     m_uInfo.Model == LormeNia.IPSDI4I ||
-                     m_uInfo.Model == LormeNia.ICC1TC ||
-                     m_uInfo.Model == LormeNia.ATSC_MINI)
+                     m_uInfo.Model == ModelType.ATSC_4K ||
+                     m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                     m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI ||
+                     m_uInfo.Model == ModelType.IPSDI4I ||
+                     m_uInfo.Model == ModelType.ICC1TC ||
+                     m_uInfo.Model == ModelType.ATSC_MINI)
                 TkForm.SetLabel(TkCtrlId.LBL_QIPD_ADV_ELAPSED, str);
         }
 
@@ -1307,7 +1307,7 @@ namespace NorteRex
                     index = 3;
                 version = TkForm.GetAppBlVersion(DirType.QIPD_PACK, isApp);
             }
-            else if (m_uInfo.Model == LormeNia.ATSC_4K)
+            else if (m_uInfo.Model == ModelType.ATSC_4K)
             {
                 if (isApp)
                     index = 1;
@@ -1315,8 +1315,8 @@ namespace NorteRex
                     index = 2;
                 version = TkForm.GetAppBlVersion(DirType.ATSC_4K_PACK, isApp);
             }
-            else if (m_uInfo.Model == LormeNia.ATSC_SDI_4I ||
-                     m_uInfo.Model == LormeNia.ATSC_SDI_4I_ASI)
+            else if (m_uInfo.Model == ModelType.ATSC_SDI_4I ||
+                     m_uInfo.Model == ModelType.ATSC_SDI_4I_ASI)
             {
                 if (isApp)
                     index = 1;
@@ -1340,7 +1340,7 @@ namespace NorteRex
                     index = 3;
                 version = TkForm.GetAppBlVersion(DirType.ICC1TC_PACK, isApp);
             }
-            else if (m_uInfo.Model == LormeNia.ATSC_MINI)
+            else if (m_uInfo.Model == ModelType.ATSC_MINI)
             {
                 if (isApp)
                     index = 1;
