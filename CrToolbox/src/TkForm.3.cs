@@ -477,15 +477,15 @@ namespace NorteRex
             {
                 ClearQmodAdvancedControls();
             }
-            else if (currentTab == m_tabPages[(int)ActionTab.TUNER_FWPACK])
+            else if (currentTab == m_tabPages[(int)ActionTab.TUNER_FW_PACK])
             {
                 ClearTunerFwPackControls();
             }
-            else if (currentTab == m_tabPages[(int)ActionTab.DXL_FW_UPDATE])
+            else if (currentTab == m_tabPages[(int)ActionTab.DXL_UPDATE])
             {
                 ClearDxlUpdateControls();
             }
-            else if (currentTab == m_tabPages[(int)ActionTab.APP_BL_UPDATE])
+            else if (currentTab == m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE])
             {
                 ClearAppBlUpdateControls();
             }
@@ -497,7 +497,7 @@ namespace NorteRex
             {
                 ClearDriverControls();
             }
-            else if (currentTab == m_tabPages[(int)ActionTab.QIPD_UPDATE])
+            else if (currentTab == m_tabPages[(int)ActionTab.TB_DEC_UPDATE])
             {
                 ClearTbDecUpdateControls();
             }
@@ -990,40 +990,40 @@ namespace NorteRex
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.TUNER:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TUNER_FWPACK]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TUNER_FW_PACK]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.DXL:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DXL_FW_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DXL_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_ADV_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         break;
                     case TkForm.UnitTab.SERVER:
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.SERVER]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_RCOMMEND]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_RECOMMEND]);
                         break;
                     case TkForm.UnitTab.QIPD:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_UPDATE]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_CH_MAP]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.ATSC_4K:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_UPDATE]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.ATSC_SDI_4I:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_UPDATE]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
@@ -1032,8 +1032,8 @@ namespace NorteRex
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.IP_SDI_4I:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_UPDATE]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_CH_MAP]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
@@ -1046,8 +1046,8 @@ namespace NorteRex
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);
                         break;
                     case TkForm.UnitTab.ATSC_MINI:
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.QIPD_UPDATE]);
-                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.APP_BL_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_UPDATE]);
+                        tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.TB_DEC_ADV_UPDATE]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.DRIVER]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.COMMAND]);
                         tabControlActions.Controls.Add(m_tabPages[(int)ActionTab.MANUALS]);

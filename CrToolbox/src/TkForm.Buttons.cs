@@ -904,9 +904,9 @@ namespace NorteRex
                     EnableTbTCUpdateControls( enabled );
                     break;
                 case ActionTab.TFTP:
-                case ActionTab.ADV_SERIAL:
-                case ActionTab.SFTP:
-                case ActionTab.SEND_CMD:
+                case ActionTab.DRIVER:
+                case ActionTab.SERVER:
+                case ActionTab.COMMAND:
                 default:
                     break;
             }
@@ -914,7 +914,7 @@ namespace NorteRex
 
         /// <summary>
         /// Maps the selected page to its action tab through fixed positions in m_tabPages.
-        /// Positions 1, 7, 8 and 9 are not handled here, and ADV_SERIAL has no controls in
+        /// Positions 1, 7, 8 and 9 are not handled here, and DRIVER has no controls in
         /// EnableActionTab.
         /// </summary>
         private void EnableCurrentActionTab( bool enabled )
@@ -957,9 +957,9 @@ namespace NorteRex
             {
                 EnableActionTab( ActionTab.QIPD_CH_MAP, enabled );
             }
-            else if( tabPage == m_tabPages[(int)ActionTab.ADV_SERIAL] )
+            else if( tabPage == m_tabPages[(int)ActionTab.DRIVER] )
             {
-                EnableActionTab( ActionTab.ADV_SERIAL, enabled );
+                EnableActionTab( ActionTab.DRIVER, enabled );
             }            
         }
 

@@ -171,7 +171,7 @@ namespace NorteRex
             this.progressBarDownload = new ProgressBar { Location = new Point(10, 102), Size = new Size(500, 20) };
             this.richTextBoxUpdateHD = new RichTextBox { Location = new Point(10, 132), Size = new Size(420, 125) };
             this.richTextBoxUpdateS37 = new RichTextBox { Location = new Point(440, 132), Size = new Size(420, 125) };
-            actionPages[(int)ActionTab.TUNER_FWPACK].Controls.AddRange(new Control[] { this.radioBtnAtscP1, this.radioBtnAtsc4,
+            actionPages[(int)ActionTab.TUNER_FW_PACK].Controls.AddRange(new Control[] { this.radioBtnAtscP1, this.radioBtnAtsc4,
                 this.radioBtnAtscPSdi, this.radioBtnAtscSdi4, this.buttonDownloadBrowse, this.labelFpDirectory, this.buttonDownload,
                 this.buttonOpenFolder, this.labelFpStatus, this.progressBarDownload, this.richTextBoxUpdateHD, this.richTextBoxUpdateS37 });
 
@@ -189,12 +189,12 @@ namespace NorteRex
             this.progressBarDxlUpdate = new ProgressBar { Location = new Point(10, 140), Size = new Size(500, 20), Maximum = 150 };
             this.labelDxlUpdateDevice = new Label { Location = new Point(10, 166), Size = new Size(400, 20) };
             this.labelDxlUpdateElapsed = new Label { Location = new Point(420, 166), Size = new Size(90, 20) };
-            actionPages[(int)ActionTab.DXL_FW_UPDATE].Controls.AddRange(new Control[] { this.buttonDxlUpdateFolder, this.labelDxlUpdateDir,
+            actionPages[(int)ActionTab.DXL_UPDATE].Controls.AddRange(new Control[] { this.buttonDxlUpdateFolder, this.labelDxlUpdateDir,
                 this.buttonDxlUpdateDownload, this.labelDxlDownload, this.checkBoxUpdateApp, this.comboBoxDxlAppVer, this.checkBoxUpdateBl,
                 this.comboBoxDxlBlVer, this.buttonDxlUpdateStart, this.buttonCancelDxl, this.progressBarDxlUpdate, this.labelDxlUpdateDevice,
                 this.labelDxlUpdateElapsed });
 
-            // DRIVER (ADV_SERIAL): the baud rates the serial search tries; each box's text is its rate
+            // DRIVER: the baud rates the serial search tries; each box's text is its rate
             this.checkBox300 = new CheckBox { Text = "300" };
             this.checkBox600 = new CheckBox { Text = "600" };
             this.checkBox1200 = new CheckBox { Text = "1200" };
@@ -250,7 +250,7 @@ namespace NorteRex
             this.progressBarQipdUpdate = new ProgressBar { Location = new Point(10, 110), Size = new Size(500, 20), Maximum = 150 };
             this.labelQipd = new Label { Location = new Point(10, 136), Size = new Size(400, 20) };
             this.labelQipdElapsed = new Label { Location = new Point(420, 136), Size = new Size(90, 20) };
-            actionPages[(int)ActionTab.APP_BL_UPDATE].Controls.AddRange(new Control[] { this.labelQipdAdvUpdateDir, this.checkBoxQipdApp,
+            actionPages[(int)ActionTab.TB_DEC_ADV_UPDATE].Controls.AddRange(new Control[] { this.labelQipdAdvUpdateDir, this.checkBoxQipdApp,
                 this.comboBoxQipdApp, this.checkBoxQipdBl, this.comboBoxQipdBl, this.buttonQipdStart, this.buttonQipdCancel,
                 this.progressBarQipdUpdate, this.labelQipd, this.labelQipdElapsed });
 
@@ -302,7 +302,7 @@ namespace NorteRex
             this.labelQipdPackElapsed = new Label { Location = new Point(420, 130), Size = new Size(85, 20) };
             this.labelQipdUpdateWarning = new Label { Location = new Point(10, 160), Size = new Size(495, 20), Text = "Pack updates reach the units over the LAN only." };
             this.textBoxQipdPackStatus = new TextBox { Location = new Point(515, 10), Size = new Size(345, 250), Multiline = true, ScrollBars = ScrollBars.Vertical };
-            actionPages[(int)ActionTab.QIPD_UPDATE].Controls.AddRange(new Control[] { this.buttonQipdUpdateFolder, this.labelQipdUpdateDir,
+            actionPages[(int)ActionTab.TB_DEC_UPDATE].Controls.AddRange(new Control[] { this.buttonQipdUpdateFolder, this.labelQipdUpdateDir,
                 this.buttonQipdDownload, this.labelQipdDownload, this.comboBoxQipdPack, this.buttonQipdPackStart, this.buttonQipdPackCancel,
                 this.progressBarQipdPack, this.labelQipdPack, this.labelQipdPackElapsed, this.labelQipdUpdateWarning, this.textBoxQipdPackStatus });
 
