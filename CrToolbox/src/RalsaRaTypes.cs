@@ -43,8 +43,7 @@ namespace NorteRex
 		/// segment.
 		/// </summary>
 		MAX,
-		NONE,
-		NUM_SEG_TYPES = MAX
+		NONE
 	};
 
 	public enum ModelType : int 

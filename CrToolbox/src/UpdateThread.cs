@@ -44,7 +44,7 @@ namespace NorteRex
 			}
 
 			//create update segments
-			m_segArray = new UpdateSegment[(int)SegmentType.NUM_SEG_TYPES];
+			m_segArray = new UpdateSegment[(int)SegmentType.MAX];
 			m_segArray[(int)SegmentType.UPDATE_UBOOT]		= new UbootSegment(this, m_updateLog);
 			m_segArray[(int)SegmentType.UPDATE_KERNEL]		= new KernelSegment(this, m_updateLog);
 			m_segArray[(int)SegmentType.UPDATE_UBI_AUX]		= new UbiAuxSegment(this, m_updateLog);
@@ -145,7 +145,7 @@ namespace NorteRex
 						// after it are not checked.
 						bool needUpdate = false;
 						UpdateSegment	seg = null;
-						for (int segType=0; segType<(int)SegmentType.NUM_SEG_TYPES; segType++)
+						for (int segType=0; segType<(int)SegmentType.MAX; segType++)
 						{
 							seg = m_segArray[segType];
 							if (seg.UpdateNeeded())
@@ -209,7 +209,7 @@ namespace NorteRex
 									TkForm.SetProgressBarUpdateLimits(40, 70);
 
 									//transfer all needed files
-									for (int segType=0; segType<(int)SegmentType.NUM_SEG_TYPES; segType++)
+									for (int segType=0; segType<(int)SegmentType.MAX; segType++)
 									{
 										seg = m_segArray[segType];
 										if (seg.NeedsUpdate)
