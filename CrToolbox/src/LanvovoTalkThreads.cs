@@ -1,6 +1,0 @@
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-using System.Windows.Forms;
-
-namespace NorteRex {
-}
