@@ -54,11 +54,11 @@ namespace NorteRex {
       protected override void OnStop() {
         try { 
             // kill all process
-            Process[] p = Process.GetProcesses();
+            Process[] processes = Process.GetProcesses();
             // Only the first process named tftpd32 is killed, whoever started it.
-            Process pp = p.FirstOrDefault(x => x.ProcessName == "tftpd32"); // find tftpd32 process
-            if(pp != null)
-                pp.Kill();  // kill it
+            Process tftpd = processes.FirstOrDefault(x => x.ProcessName == "tftpd32"); // find tftpd32 process
+            if(tftpd != null)
+                tftpd.Kill();  // kill it
             // If OnStart failed before creating the process, this throws and is swallowed.
             m_process.Kill();
        } catch (Exception) {

@@ -183,10 +183,10 @@ namespace NorteRex
         {
             string catalogFile = string.Empty;
 
-            if (tabControlUnits.SelectedIndex == 1)
+            if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_4K)
             {
             }
-            else if (tabControlUnits.SelectedIndex == 2)
+            else if (tabControlUnits.SelectedIndex == (int)UnitTab.ATSC_SDI_4I)
             {
             }
         }
