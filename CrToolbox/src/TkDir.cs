@@ -97,17 +97,14 @@ namespace NorteRex
 		/// </summary>
 		public TkDir()
 		{
-            // The size of 12 covers slots 0 to 11. The literal indexes in Read and Write must
-            // agree with the DirType values; for example, the DXL line fills slot 2, which the
-            // default check reads as DirType.DXL_PACK.
-            m_dirArray = new String[12];
+            m_dirArray = new String[(int)DirType.MAX];
 
-            m_dirArray[4] = GetDataDirectory();
-            m_dirArray[5] = GetAppDataDirectory();
-            m_dirArray[6] = GetManualsDirectory();
-            if (!Directory.Exists(m_dirArray[6]))
+            m_dirArray[(int)DirType.DATA] = GetDataDirectory();
+            m_dirArray[(int)DirType.APP_DATA] = GetAppDataDirectory();
+            m_dirArray[(int)DirType.MANUALS] = GetManualsDirectory();
+            if (!Directory.Exists(m_dirArray[(int)DirType.MANUALS]))
             {
-                Directory.CreateDirectory(m_dirArray[6]);
+                Directory.CreateDirectory(m_dirArray[(int)DirType.MANUALS]);
             }
 		}
 
@@ -168,7 +165,7 @@ namespace NorteRex
             StreamReader reader = null;
 			try
 			{
-                String sPath = Path.Combine(m_dirArray[5], DIRECTORIES_FILE); 
+                String sPath = Path.Combine(m_dirArray[(int)DirType.APP_DATA], DIRECTORIES_FILE); 
 				reader = new StreamReader(sPath);
                 if (!File.Exists(sPath))
                 {
@@ -184,39 +181,39 @@ namespace NorteRex
                         // are trimmed.
                         if (sLine.IndexOf("QMOD ") == 0)
                         {
-                            m_dirArray[0] = sLine.Substring(5).Trim();
+                            m_dirArray[(int)DirType.QMOD_PACK] = sLine.Substring(5).Trim();
                         }
                         else if (sLine.IndexOf("TUNER ") == 0)
                         {
-                            m_dirArray[1] = sLine.Substring(6).Trim();
+                            m_dirArray[(int)DirType.TUNER_PACK] = sLine.Substring(6).Trim();
                         }
                         else if (sLine.IndexOf("DXL ") == 0)
                         {
-                        	m_dirArray[2] = sLine.Substring(4).Trim();
+                        	m_dirArray[(int)DirType.DXL_PACK] = sLine.Substring(4).Trim();
                         }
                         else if (sLine.IndexOf("QIPD ") == 0)
                         {
-                        	m_dirArray[3] = sLine.Substring(5).Trim();
+                        	m_dirArray[(int)DirType.QIPD_PACK] = sLine.Substring(5).Trim();
                         }
                         else if (sLine.IndexOf("ATSC4K ") == 0)
                         {
-                        	m_dirArray[7] = sLine.Substring(7).Trim();
+                        	m_dirArray[(int)DirType.ATSC_4K_PACK] = sLine.Substring(7).Trim();
                         }
                         else if (sLine.IndexOf("ATSCSDI4I ") == 0)
                         {
-                        	m_dirArray[8] = sLine.Substring(10).Trim();
+                        	m_dirArray[(int)DirType.ATSC_SDI_4I_PACK] = sLine.Substring(10).Trim();
                         }
                         else if (sLine.IndexOf("IPSDI4I ") == 0)
                         {
-                        	m_dirArray[9] = sLine.Substring(8).Trim();
+                        	m_dirArray[(int)DirType.IP_SDI_4I_PACK] = sLine.Substring(8).Trim();
                         }
                         else if (sLine.IndexOf("ICC1TC ") == 0)
                         {
-                        	m_dirArray[10] = sLine.Substring(7).Trim();
+                        	m_dirArray[(int)DirType.ICC1TC_PACK] = sLine.Substring(7).Trim();
                         }
                         else if (sLine.IndexOf("ATSCMINI ") == 0)
                         {
-                        	m_dirArray[11] = sLine.Substring(9).Trim();
+                        	m_dirArray[(int)DirType.ATSC_MINI_PACK] = sLine.Substring(9).Trim();
                         }
                     }
                     
@@ -308,25 +305,25 @@ namespace NorteRex
 			StreamWriter sw = null;
 			try
 			{
-				sw = new StreamWriter(Path.Combine(m_dirArray[5], DIRECTORIES_FILE));
+				sw = new StreamWriter(Path.Combine(m_dirArray[(int)DirType.APP_DATA], DIRECTORIES_FILE));
 				String sLine;
-				sLine = "QMOD " + m_dirArray[0];
+				sLine = "QMOD " + m_dirArray[(int)DirType.QMOD_PACK];
 				sw.WriteLine(sLine);
-				sLine = "TUNER " + m_dirArray[1];
+				sLine = "TUNER " + m_dirArray[(int)DirType.TUNER_PACK];
 				sw.WriteLine(sLine);
-                sLine = "DXL " + m_dirArray[2];
+                sLine = "DXL " + m_dirArray[(int)DirType.DXL_PACK];
 				sw.WriteLine(sLine);
-                sLine = "QIPD " + m_dirArray[3];
+                sLine = "QIPD " + m_dirArray[(int)DirType.QIPD_PACK];
                 sw.WriteLine(sLine);
-                sLine = "ATSC4K " + m_dirArray[7];
+                sLine = "ATSC4K " + m_dirArray[(int)DirType.ATSC_4K_PACK];
                 sw.WriteLine(sLine);
-                sLine = "ATSCSDI4I " + m_dirArray[8];
+                sLine = "ATSCSDI4I " + m_dirArray[(int)DirType.ATSC_SDI_4I_PACK];
                 sw.WriteLine(sLine);
-                sLine = "IPSDI4I " + m_dirArray[9];
+                sLine = "IPSDI4I " + m_dirArray[(int)DirType.IP_SDI_4I_PACK];
                 sw.WriteLine(sLine);
-                sLine = "ICC1TC " + m_dirArray[10];
+                sLine = "ICC1TC " + m_dirArray[(int)DirType.ICC1TC_PACK];
                 sw.WriteLine(sLine);
-                sLine = "ATSCMINI " + m_dirArray[11];
+                sLine = "ATSCMINI " + m_dirArray[(int)DirType.ATSC_MINI_PACK];
                 sw.WriteLine(sLine);
                 sw.Close();
 			}
