@@ -1231,9 +1231,9 @@ namespace NorteRex
 		{
 			//time used form timer status on GUI and also in log file
 			m_elapsedTimerCt++;
-			int fracMinutes = m_elapsedTimerCt % 60;
+			int seconds = m_elapsedTimerCt % 60;
 			int minutes = m_elapsedTimerCt / 60;
-			string timeStr = string.Format("{0:00}:{1:00}", minutes, fracMinutes);
+			string timeStr = string.Format("{0:00}:{1:00}", minutes, seconds);
 			TkForm.SetLabel(TkCtrlId.LBL_ELAPSED, timeStr);
 		}
 		
