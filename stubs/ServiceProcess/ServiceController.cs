@@ -1,6 +1,6 @@
 // Stands in for System.ServiceProcess.ServiceController, the handle on a Windows service, which
 // Mono does not implement (there is no service manager). It knows the one service the toolbox
-// installs, Tftpd32_CR, whose program CrTftpService.exe (CrTftpService) lies beside the toolbox,
+// installs, Tftpd32_CR, whose program CrTftpService.exe lies beside the toolbox,
 // and starts and stops it by running that program's OnStart and OnStop in this process.
 using System;
 using System.IO;
